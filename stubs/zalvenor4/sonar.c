@@ -393,6 +393,27 @@ API void *BVTHead_Destroy(head_t *h)
     return NULL;
 }
 
+/* For the image generators: a head's sonar, kept alive until sonar_release. */
+void *head_sonar(void *head)
+{
+    sonar_t *s = ((head_t *)head)->sonar;
+    pthread_mutex_lock(&s->lock);
+    s->refs++;
+    pthread_mutex_unlock(&s->lock);
+    return s;
+}
+
+void sonar_release(void *sonar) { release(sonar); }
+
+headcfg_t sonar_head(void *sonar, int id)
+{
+    sonar_t *s = sonar;
+    pthread_mutex_lock(&s->lock);
+    headcfg_t c = s->info.heads[id];
+    pthread_mutex_unlock(&s->lock);
+    return c;
+}
+
 headcfg_t *head_config(void *head) { head_t *h = head; return &h->sonar->info.heads[h->id]; }
 int head_id(void *head) { return ((head_t *)head)->id; }
 

@@ -76,5 +76,8 @@ float seabed_range(const headcfg_t *c, int number, float bearing_degrees);
 void nav_set(navdata_t *n, int field, double value);
 void nav_set_text(navdata_t *n, int field, const char *text);
 void nav_clear(navdata_t *n);
+void *head_sonar(void *head);
+void sonar_release(void *sonar);
+headcfg_t sonar_head(void *sonar, int id);
 
 #endif
