@@ -18,7 +18,7 @@ double now_seconds(void)
 /* Strings from managed code are the data of a pinned byte[] with no terminating zero
  * (ZALVENOR InteropHelpers.StringToUtf8Ptr). The runtime keeps an array's length in the word
  * just before its data; the length is read from there. */
-size_t mlen(const char *s)
+API size_t mlen(const char *s)
 {
     uint64_t n;
     if (!s)
@@ -28,7 +28,7 @@ size_t mlen(const char *s)
     return n > (1u << 20) ? strlen(s) : strnlen(s, (size_t)n);
 }
 
-void mcopy(char *dst, size_t size, const char *s)
+API void mcopy(char *dst, size_t size, const char *s)
 {
     size_t n = mlen(s);
     if (n >= size)
@@ -67,6 +67,7 @@ static const struct { int code; const char *name, *text; } errors[] = {
     { Z_NOT_SET, "NOT_SET", "The value has not been set." },
     { Z_COLORMAP_FAILED, "COLORMAP_FAILED", "The colour map file could not be read." },
     { Z_NOT_FOUND, "NOT_FOUND", "Nothing was found at this index." },
+    { Z_NO_DEVICE, "NO_DEVICE", "No pan-and-tilt unit answers on this port." },
     { Z_TIMEOUT, "TIMEOUT", "No ping arrived in time." },
     { Z_CONNECTION_TIMEOUT, "CONNECTION_TIMEOUT", "The connection to the sonar timed out." },
 };

@@ -22,7 +22,7 @@ void nav_set(navdata_t *n, int field, double value)
 
 void nav_set_text(navdata_t *n, int field, const char *text)
 {
-    strncpy(n->text[field], text, sizeof n->text[field] - 1);
+    snprintf(n->text[field], sizeof n->text[field], "%s", text);
     n->text_stamp[field] = now_seconds();
 }
 

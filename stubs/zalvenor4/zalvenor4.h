@@ -25,6 +25,7 @@ enum {
     Z_NOT_SET = 12,
     Z_COLORMAP_FAILED = 13,
     Z_NOT_FOUND = 14,
+    Z_NO_DEVICE = 15, /* the pan-and-tilt stand-in's too */
     Z_TIMEOUT = 18,
     Z_CONNECTION_TIMEOUT = 1015,
 };
