@@ -160,7 +160,7 @@ namespace GalveTia.Sonar.ViewModel
 		/// <summary>
 		/// Gets the current active center frequency
 		/// </summary>
-		[UnitFactory("Frequency")]
+		[UnitFactory("HeadFrequency")]
 		public Unit.Unit CenterFreq
 		{
 			get { return UnitExtensions.assignPropertyUnit(this, (Checked<double>)(double)_Model.Head.CenterFreq, () => CenterFreq); }
