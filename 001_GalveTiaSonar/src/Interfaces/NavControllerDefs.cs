@@ -25,6 +25,27 @@ namespace GalveTia.Sonar.Interfaces
     /// Integer forms of the serial options. NMEA_ values here count 1 to 10, while the NMEAString
     /// flags use bit values, so never cast one to the other.
     /// </summary>
+    /// <summary>
+    /// Data bits of a serial port; the values are the counts (NavControllerDefs.DATABITS_*).
+    /// </summary>
+    public enum DataBitsOptions
+    {
+        DataBits5 = 5,
+        DataBits6 = 6,
+        DataBits7 = 7,
+        DataBits8 = 8
+    }
+
+    /// <summary>
+    /// Flow control of a serial port; the values are NavControllerDefs.FLOWCONTROL_*.
+    /// </summary>
+    public enum FlowCtrlOptions
+    {
+        FlowNone = 0,
+        FlowXONXOFF = 1,
+        FlowRTSCTS = 2
+    }
+
     public static class NavControllerDefs
     {
         /// <summary>

@@ -54,7 +54,11 @@ namespace GalveTia.Sonar.Interfaces
     {
         None = 0,
         Mean3x3 = 2,
-        Mean9x2 = 16
+        Mean9x2 = 16,
+        /// <summary>
+        /// The smoothing of the display (IsImageSmoothFiltered): the 3x3 mean.
+        /// </summary>
+        Smooth = Mean3x3
     }
 
     public enum OrientationHead
@@ -121,5 +125,45 @@ namespace GalveTia.Sonar.Interfaces
         Bow,
         Stern,
         Other
+    }
+}
+
+namespace GalveTia.Sonar.Interfaces
+{
+    /// <summary>
+    /// Positioner calibration: the head orientation and, for each axis, the raw register
+    /// direction, the affected axis of the sonar and the axis direction.
+    /// </summary>
+    public struct CalibrationData
+    {
+        public OrientationHead head_orientation;
+        public OrientationDirection x_raw_direction;
+        public OrientationRotationAxis x_axis_affected;
+        public OrientationDirection x_axis_direction;
+        public OrientationDirection y_raw_direction;
+        public OrientationRotationAxis y_axis_affected;
+        public OrientationDirection y_axis_direction;
+        public OrientationDirection z_raw_direction;
+        public OrientationRotationAxis z_axis_affected;
+        public OrientationDirection z_axis_direction;
+    }
+
+    /// <summary>
+    /// How the sonar gets its IP address; the values are the SDK's.
+    /// </summary>
+    public enum AddressMode
+    {
+        DHCP = 1,
+        Static = 2
+    }
+
+    /// <summary>
+    /// The water the head is in; the values are the SDK's.
+    /// </summary>
+    public enum Fluid
+    {
+        Salt = 0,
+        Fresh = 1,
+        Other = 2
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using GalveTia.Unit;
-using GalveTia.Wpf.Extensions;
 using GalveTia.Sonar.Interfaces;
 using GalveTia.Sonar.Properties;
 
@@ -230,7 +229,7 @@ namespace GalveTia.Sonar.Mock
     public class NetworkSettingsModel : INetworkSettings
     {
         public static NetworkSettingsModel NetworkSettings = new NetworkSettingsModel();
-        public AddressMode AddressMode { get { return AddressMode.Dhcp; } set { } }
+        public AddressMode AddressMode { get { return AddressMode.DHCP; } set { } }
         public bool DHCPServerEnabled { get { return false; } set {} }
         public string Gateway { get { return "0.0.0.0"; } set {} }
         public string IPv4Address { get { return "127.0.0.1";  } set {} }

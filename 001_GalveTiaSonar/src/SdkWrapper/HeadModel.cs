@@ -91,15 +91,15 @@ namespace GalveTia.Sonar.SdkWrapper
             if(_BackupDynamicPowerManagement.HasValue)
                 sdk.SetDynamicPowerManagement(_BackupDynamicPowerManagement.Value);
             if(_BackupFluidType.HasValue)
-                sdk.SetFluidType(_BackupFluidType.Value);
+                sdk.SetFluidType((ZALVENOR.FluidType)_BackupFluidType.Value);
             if(_BackupGainAdjustment.HasValue)
                 sdk.SetGainAdjustment(_BackupGainAdjustment.Value);
             if(_BackupHeadName != null)
                 sdk.SetHeadName(_BackupHeadName);
             if(_BackupMountSide.HasValue)
-                sdk.SetMountSide(_BackupMountSide.Value);
+                sdk.SetMountSide((ZALVENOR.MountSide)_BackupMountSide.Value);
             if(_BackupMountType.HasValue)
-                sdk.SetMountType(_BackupMountType.Value);
+                sdk.SetMountType((ZALVENOR.MountType)_BackupMountType.Value);
             if (_BackupMRUTimeOffset.HasValue)
                 sdk.SetMRUTimeOffset(_BackupMRUTimeOffset.Value);
             // The elbow offset, manufacturer and model are applied through the new wrapper's
@@ -236,7 +236,7 @@ namespace GalveTia.Sonar.SdkWrapper
                 _SdkLock.EnterReadLock();
                 try
                 {
-                    _Sdk.SetFluidType(value);
+                    _Sdk.SetFluidType((ZALVENOR.FluidType)value);
                 }
                 finally
                 {
@@ -510,7 +510,7 @@ namespace GalveTia.Sonar.SdkWrapper
                 _SdkLock.EnterReadLock();
                 try
                 {
-                    return _Sdk.MountSide;
+                    return (MountSideFlags)_Sdk.MountSide;
                 }
                 finally
                 {
@@ -522,7 +522,7 @@ namespace GalveTia.Sonar.SdkWrapper
                 _SdkLock.EnterReadLock();
                 try
                 {
-                    _Sdk.SetMountSide(value);
+                    _Sdk.SetMountSide((ZALVENOR.MountSide)value);
                 }
                 finally
                 {
@@ -543,7 +543,7 @@ namespace GalveTia.Sonar.SdkWrapper
                 _SdkLock.EnterReadLock();
                 try
                 {
-                    return _Sdk.MountType;
+                    return (MountTypeFlags)_Sdk.MountType;
                 }
                 finally
                 {
@@ -555,7 +555,7 @@ namespace GalveTia.Sonar.SdkWrapper
                 _SdkLock.EnterReadLock();
                 try
                 {
-                    _Sdk.SetMountType(value);
+                    _Sdk.SetMountType((ZALVENOR.MountType)value);
                 }
                 finally
                 {

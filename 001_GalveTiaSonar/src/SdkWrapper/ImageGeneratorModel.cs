@@ -81,12 +81,12 @@ namespace GalveTia.Sonar.SdkWrapper
         {
             // Hands resolution choice back to the toolkit, after a fixed value from
             // SetRangeResolution.
-            _Sdk.SetImageResolutionPolicy(ZALVENOR.ImageRes.Automatic);
+            _Sdk.SetImageResolutionPolicy(ZALVENOR.ImageRes.Auto);
         }
 
         public void SetImageFilterFlags(ImageFilter filter)
         {
-            _Sdk.SetImageFilterFlags(filter);
+            _Sdk.SetImageFilterFlags((ZALVENOR.ImageFilterFlags)filter);
         }
 
         public int MapAlgorithm

@@ -35,6 +35,7 @@ namespace GalveTia.Sonar.SdkWrapper
         #region Interface ISdkImage Members
 
 
+        object IImage.GetBitmap() { return GetBitmap(); }
         public System.Windows.Media.Imaging.BitmapSource GetBitmap ()
         {
             // One uint per pixel, matching the Bgr32 format below.
@@ -77,7 +78,7 @@ namespace GalveTia.Sonar.SdkWrapper
 
         public GalveTia.Sonar.Interfaces.ImageType Type
         {
-            get { return _Sdk.ImageType; }
+            get { return (GalveTia.Sonar.Interfaces.ImageType)_Sdk.ImageType; }
         }
 
         #endregion

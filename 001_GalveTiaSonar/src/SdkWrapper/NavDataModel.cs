@@ -259,7 +259,7 @@ namespace GalveTia.Sonar.SdkWrapper
                 var result = 0;
                 // The TryGet result is ignored. The value starts at 0, so an absent flag reads as
                 // false, the same as a stored false.
-                _Sdk.TryGetOffsetIsFromLatLongFlag(ref result);
+                _Sdk.TryGetOffsetIsFromLatLongFlag(out result);
                 return result != 0;
             }
             // The SDK stores this flag as an integer, 1 for true and 0 for false.

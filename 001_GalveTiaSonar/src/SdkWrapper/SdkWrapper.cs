@@ -44,8 +44,8 @@ namespace GalveTia.Sonar.SdkWrapper
     {
       // The getter and setter go straight to the SDK object, so the class holds no state of its
       // own. A change made through the implicit conversion is visible here as well.
-      get { return _Sdk.AddressMode; }
-      set { _Sdk.SetAddressMode(value); }
+      get { return (Interfaces.AddressMode)_Sdk.AddressMode; }
+      set { _Sdk.SetAddressMode((ZALVENOR.AddressMode)value); }
     }
 
     /// <summary>Is there a DHCP server?</summary>

@@ -20,7 +20,7 @@ namespace GalveTia.Sonar.SdkWrapper
         {
             SDK.Init();
             Logger.SetTarget("stdout");
-            Logger.SetLevel(LogLevel.Debug);
+            Logger.SetLevel(LogLevel.Status);
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace GalveTia.Sonar.ViewModel
 	{
 		#region Fields
 
-		protected SonarModel _Model;
+		protected Model.SonarModel _Model;
 		private bool _IsConnected;
 		private bool _disposed;
 
@@ -27,7 +27,7 @@ namespace GalveTia.Sonar.ViewModel
 
 		#region Constructor
 
-		public SonarViewModel(SonarModel Model)
+		public SonarViewModel(Model.SonarModel Model)
 		{
 			_Model = Model;
 

@@ -362,7 +362,7 @@ namespace GalveTia.Sonar.Wpf
             // Compares against the old image before the source is replaced, so the test sees both
             // images.
             bool recalc = this.RecalcGridRequired(OldValue, NewValue);
-            this.PingImage.Source = bmp;
+            this.PingImage.Source = (ImageSource)bmp;
             if (recalc)
             {
                 // only when OldImage properties are unavail/incompatible:

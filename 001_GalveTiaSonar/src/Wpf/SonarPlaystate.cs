@@ -15,6 +15,7 @@ namespace GalveTia.Sonar.Wpf
         FastForward,
         Pause,
         Playing,
+        PlayingFrameByFrame,
         RequestWaitforTimer
     }
 }

@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using GalveTia.Sonar.FENBETO;
+using GalveTia.Sonar.Interfaces;
+using GalveTia.Sonar.SdkWrapper;
+using Xunit;
+
+namespace ProViewer4.Tests
+{
+    public class SonarPlaybackTests : IClassFixture<Recording>
+    {
+        private readonly Recording _recording;
+        private readonly ModelFactory _factory = new ModelFactory();
+
+        public SonarPlaybackTests(Recording recording)
+        {
+            _recording = recording;
+        }
+
+        private SonarController Open(string type, string where, int head)
+        {
+            var sonar = _factory.CreateSonar();
+            sonar.Open(type, where);
+            return new SonarController(sonar, head);
+        }
+
+        private static List<T> Collect<T>(int count, Action<Action<T>> subscribe)
+        {
+            var items = new List<T>();
+            var done = new ManualResetEventSlim();
+            subscribe(item => { lock (items) { items.Add(item); if (items.Count >= count) done.Set(); } });
+            Assert.True(done.Wait(10000), "only " + items.Count + " of " + count + " arrived");
+            lock (items) { return items.ToList(); }
+        }
+
+        [Fact]
+        public void FilePlaysInOrderPausesReversesAndFetchesAPing()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            {
+                var numbers = new List<int>();
+                var arrived = new AutoResetEvent(false);
+                controller.PingReceived += (s, e) => { lock (numbers) numbers.Add(e.Ping.PingNumber); arrived.Set(); };
+                controller.Start();
+                while (numbers.Count < 5) Assert.True(arrived.WaitOne(5000));
+                controller.Pause();
+                Thread.Sleep(200);
+                int[] forward;
+                lock (numbers) { forward = numbers.ToArray(); numbers.Clear(); }
+                Assert.Equal(Enumerable.Range(0, forward.Length), forward);
+
+                controller.PlayAtSpeed(-2);
+                while (numbers.Count < 3) Assert.True(arrived.WaitOne(5000));
+                controller.Pause();
+                Thread.Sleep(200);
+                lock (numbers)
+                {
+                    Assert.Equal(numbers[0] - 2, numbers[1]);
+                    numbers.Clear();
+                }
+
+                var fetched = new ManualResetEventSlim();
+                controller.GetPing(7, fetched.Set);
+                Assert.True(fetched.Wait(5000));
+                lock (numbers) Assert.Contains(7, numbers);
+                controller.Stop();
+            }
+        }
+
+        [Fact]
+        public void SonarModelMakesXyImagesAndRThetaImagesWhenXyIsOff()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            using (var mapper = _factory.CreateColorMapper())
+            {
+                mapper.Load("Grayscale.cmap");
+                var model = new GalveTia.Sonar.Model.SonarModel(controller, mapper) { UseXyForDisplay = true };
+                EventHandler<GalveTia.Sonar.Model.ImageEventArgs> handler = null;
+                var xy = Collect<GalveTia.Sonar.Model.ImageEventArgs>(1, add => { model.ImageDataReceived += handler = (s, e) => add(e); controller.Start(); })[0];
+                model.ImageDataReceived -= handler;
+                var image = (ImageModel)xy.Image;
+                Assert.Equal(ImageType.TypeXy, image.Type);
+                Assert.True(xy.UseForDisplay);
+                var pixels = new uint[image.Width * image.Height];
+                image.CopyBits(pixels, (uint)pixels.Length);
+                Assert.Contains(pixels, p => p == 0xFFFFFF);
+
+                model.UseXyForDisplay = false;
+                var rtheta = Collect<GalveTia.Sonar.Model.ImageEventArgs>(3, add => model.ImageDataReceived += (s, e) => add(e)).Last();
+                Assert.Equal(ImageType.TypeRTheta, ((ImageModel)rtheta.Image).Type);
+                controller.Stop();
+            }
+        }
+
+        [Fact]
+        public void LiveSonarPlaysInRealTimeAndSwitchesHead()
+        {
+            using (var controller = Open("NET", "127.0.0.1", 0))
+            using (var mapper = _factory.CreateColorMapper())
+            {
+                var model = new GalveTia.Sonar.Model.SonarModel(controller, mapper);
+                Assert.False(controller.Sonar.IsFile);
+                var pings = Collect<IPing>(3, add => { model.PingReceived += (s, e) => add(e.Ping); controller.Start(); });
+                Assert.All(pings, p => Assert.Equal(0, p.Head.HeadID));
+                Assert.True(pings[2].TimeStamp - pings[0].TimeStamp >= 0.15);
+
+                bool switching = false;
+                model.SonarDisconnected += (s, e) => switching |= e.IsSwitchingHeads;
+                model.SetHead(1);
+                Assert.True(switching);
+                var after = Collect<IPing>(2, add => model.PingReceived += (s, e) => add(e.Ping));
+                Assert.Equal(1, after.Last().Head.HeadID);
+                controller.Stop();
+            }
+        }
+
+        [Fact]
+        public void NavDataOfAPingReachesTheListeners()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            {
+                var nav = Collect<NavDataEventArgs>(2, add => { controller.NavDataReceived += (s, e) => add(e); controller.Start(); });
+                controller.Stop();
+                double latitude = nav[0].Data.Latitude;
+                Assert.Equal(50.0, latitude, 6);
+                Assert.Equal(50.05, (double)nav[1].Data.Latitude, 6);
+            }
+        }
+    }
+}
