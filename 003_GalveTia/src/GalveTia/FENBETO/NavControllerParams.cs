@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using GalveTia.Sonar.Interfaces;
 
 namespace GalveTia.FENBETO
@@ -31,25 +32,25 @@ namespace GalveTia.FENBETO
         {
             Port = "";
             Baud = 0;
-            DataBits = DataBitsOptions.e8;
-            Parity = ParityOptions.NONE;
-            StopBits = StopBitsOptions.ONE;
-            FlowControl = FlowCtrlOptions.NONE;
-            EnabledStrings = NMEAString.None;
+            DataBits = DataBitsOptions.DataBits8;
+            Parity = ParityOptions.PARITY_NONE;
+            StopBits = StopBitsOptions.STOP_1;
+            FlowControl = FlowCtrlOptions.FlowNone;
+            EnabledStrings = NMEAString.NONE;
             Initialized = false;
             dict = new Dictionary<NMEAString, int>();
             // Dictionary.Add throws on a duplicate key, so each message type may appear only once
             // here.
-            dict.Add(NMEAString.GHE, 1);
-            dict.Add(NMEAString.GPS, 2);
-            dict.Add(NMEAString.HDT, 3);
-            dict.Add(NMEAString.MWV, 4);
-            dict.Add(NMEAString.ROT, 5);
-            dict.Add(NMEAString.VTG, 6);
-            dict.Add(NMEAString.VTW, 7);
-            dict.Add(NMEAString.ZDA, 8);
-            dict.Add(NMEAString.AttSts, 9);
-            dict.Add(NMEAString.Raw, 10);
+            dict.Add(NMEAString.GGA, NavControllerDefs.NMEA_GGA);
+            dict.Add(NMEAString.RMC, NavControllerDefs.NMEA_RMC);
+            dict.Add(NMEAString.RMC_COG, NavControllerDefs.NMEA_RMC_COG);
+            dict.Add(NMEAString.GLL, NavControllerDefs.NMEA_GLL);
+            dict.Add(NMEAString.ZDA, NavControllerDefs.NMEA_ZDA);
+            dict.Add(NMEAString.HDG, NavControllerDefs.NMEA_HDG);
+            dict.Add(NMEAString.HDT, NavControllerDefs.NMEA_HDT);
+            dict.Add(NMEAString.DBS, NavControllerDefs.NMEA_DBS);
+            dict.Add(NMEAString.DBT, NavControllerDefs.NMEA_DBT);
+            dict.Add(NMEAString.HDM, NavControllerDefs.NMEA_HDM);
             Dictionary = new ReadOnlyDictionary<NMEAString, int>(dict);
         }
 
@@ -63,7 +64,7 @@ namespace GalveTia.FENBETO
         {
             // Passing a combined flag value returns true if any one of its bits is enabled, not
             // all of them.
-            return ((EnabledStrings & s) != NMEAString.None);
+            return ((EnabledStrings & s) != NMEAString.NONE);
         }
         public void disableString(NMEAString s)
         {

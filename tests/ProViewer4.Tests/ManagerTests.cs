@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using GalveTia.FENBETO;
+using GalveTia.Sonar.FENBETO;
+using GalveTia.Sonar.Interfaces;
+using GalveTia.Sonar.SdkWrapper;
+using Xunit;
+
+namespace ProViewer4.Tests
+{
+    public class ManagerTests : IClassFixture<Recording>
+    {
+        private readonly Recording _recording;
+        private readonly ModelFactory _factory = new ModelFactory();
+
+        public ManagerTests(Recording recording)
+        {
+            _recording = recording;
+        }
+
+        private ISonar OpenFile(string path)
+        {
+            var sonar = _factory.CreateSonar();
+            sonar.Open("File", path);
+            return sonar;
+        }
+
+        private static bool Contains(string path, string text)
+        {
+            return Encoding.UTF8.GetString(File.ReadAllBytes(path)).Contains(text);
+        }
+
+        [Fact]
+        public void FileManagerRecordsThePlayedPingsSplitsAndWritesMarksAndNav()
+        {
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".son");
+            var source = OpenFile(_recording.Path);
+            string[] files;
+            var played = new System.Collections.Generic.List<double>();
+            using (var controller = new SonarController(source, 1) { IsPlaybackOneTime = true })
+            using (var recorder = new FileManager(target, source, _factory) { MaxFileSizeMb = 0.2, NavIsAsync = true })
+            {
+                var end = new ManualResetEventSlim();
+                controller.PingReceived += recorder.OnNewPing;
+                controller.PingReceived += (s, e) => { lock (played) played.Add(e.Ping.TimeStamp); if (e.Ping.PingNumber == Recording.PingCount - 1) end.Set(); };
+                recorder.Start();
+                recorder.PutEventMark("mark-key", "mark-text");
+                var nav = _factory.CreateNavData();
+                nav.Latitude = 12.5;
+                recorder.OnNewNavDataReceived(this, new NavDataEventArgs("gps", nav));
+                controller.Start();
+                Assert.True(end.Wait(10000));
+                Thread.Sleep(300);
+                files = recorder.Stop();
+                controller.Stop();
+            }
+            try
+            {
+                Assert.True(files.Length >= 2, "no split: " + string.Join(", ", files));
+                Assert.True(Contains(files[0], "mark-key") && Contains(files[0], "mark-text"));
+                Assert.True(Contains(files[0], "NAV "));
+                var recorded = files.SelectMany(f =>
+                {
+                    var sonar = OpenFile(f);
+                    var head = sonar.GetHead(1);
+                    return Enumerable.Range(0, head.PingCount).Select(n => head.GetPing(n).TimeStamp).ToList();
+                });
+                Assert.Equal(played.OrderBy(t => t), recorded.OrderBy(t => t));
+            }
+            finally
+            {
+                foreach (var f in files) File.Delete(f);
+            }
+        }
+
+        [Fact]
+        public void NavigationManagerRaisesThePositionOfTheNmeaLines()
+        {
+            string port = Path.GetTempFileName();
+            File.WriteAllText(port, "$GPGLL,4916.45,N,12311.12,W,225444,A\r\n");
+            var parameters = new NavControllerParams();
+            parameters.Init(port, 4800, DataBitsOptions.DataBits8, ParityOptions.PARITY_NONE, StopBitsOptions.STOP_1, FlowCtrlOptions.FlowNone);
+            parameters.enableString(NMEAString.GLL);
+            var manager = new NavigationManager(_factory);
+            manager.addController(parameters, "gps");
+            var arrived = new ManualResetEventSlim();
+            INavData data = null;
+            manager.NewData += (s, e) => { data = e.Data; arrived.Set(); };
+            manager.Start();
+            Assert.True(arrived.Wait(5000));
+            Assert.Equal(49.274167, (double)data.Latitude, 5);
+            Assert.Equal(-123.185333, (double)data.Longitude, 5);
+            File.Delete(port);
+        }
+
+        [Fact]
+        public void SonarDiscoveryFindsTheSimulatedSonarWithItsHeads()
+        {
+            var found = new FENBETO.SonarDiscovery { Timeout = 1 }.FindSonar();
+            var sonar = Assert.Single(found);
+            Assert.Equal("127.0.0.1", sonar.IpAddress);
+            Assert.Equal(new[] { "900", "2250" }, sonar.Heads.Select(h => h.Frequency));
+        }
+    }
+}
