@@ -82,6 +82,14 @@ namespace GalveTia.Unit
         }
 
         /// <summary>
+        /// The Unit of a value given in the user's chosen unit.
+        /// </summary>
+        public Unit CreateFromExternal(double external)
+        {
+            return Create((external - Definition.Current.Offset) / Definition.Current.Factor);
+        }
+
+        /// <summary>
         /// A configuration of its own with this one's units, formatters and choice.
         /// </summary>
         public UnitFactory Copy(string name)
