@@ -25,7 +25,6 @@ using ProViewer4.Properties;
 using Microsoft.Win32;
 using GalveTia.Sonar.Wpf;
 using GalveTia.Sonar.FENBETO;
-using GalveTia.Wpf.Interlocution;
 using GalveTia.Sonar.Interfaces;
 using System.Threading.Tasks;
 
@@ -645,6 +644,20 @@ namespace ProViewer4
                 App.ApplicationViewModel.MainModel.Sonar.ImageDataReceived += AddVideoFrame;
             };
             setupAndBegin.InvokeOnUiThread( );
+        }
+
+        private void OnClick_ConnectToStream( object sender, RoutedEventArgs e )
+        {
+            var stream = _applicationViewModel.NetworkInterface;
+            if ( stream.CanStart && !stream.Start( ) )
+            {
+                App.The.Interlocution.NotifyUserOfError( string.Format( "The stream could not listen on {0}:{1}", stream.ReceiveAddress, stream.ReceivePort ) );
+            }
+        }
+
+        private void OnClick_DisconnectFromStream( object sender, RoutedEventArgs e )
+        {
+            _applicationViewModel.NetworkInterface.Stop( );
         }
 
         public void RunTestScript()

@@ -547,17 +547,19 @@ API int BVTHead_GetPing(head_t *h, int n, ping_t **out)
         rc = read_ping(s, h->id, n, p);
     } else if (s->kind == K_NET) {
         headcfg_t c = s->info.heads[h->id];
+        double now = now_seconds(), due = now;
         if (n < 0) {
-            /* The next ping is due one ping interval after the last. */
-            double wait = s->next_due[h->id] - now_seconds();
+            /* The next ping is due one ping interval after the last, and stamped then. */
+            due = s->next_due[h->id] > now ? s->next_due[h->id] : now;
             n = s->next_number[h->id]++;
-            s->next_due[h->id] = (wait > 0 ? s->next_due[h->id] : now_seconds()) + c.ping_interval / 1000.0;
+            s->next_due[h->id] = due + c.ping_interval / 1000.0;
             pthread_mutex_unlock(&s->lock);
-            if (wait > 0)
-                usleep((useconds_t)(wait * 1e6));
+            if (due > now)
+                usleep((useconds_t)((due - now) * 1e6));
             pthread_mutex_lock(&s->lock);
         }
         simulate_ping(p, &c, h->id, n);
+        p->timestamp = due;
     } else {
         rc = s->kind == K_RECORD ? Z_NOT_SUPPORTED : Z_NOT_OPEN;
     }

@@ -44,7 +44,8 @@ namespace ProViewer4.Tests
                 var arrived = new AutoResetEvent(false);
                 controller.PingReceived += (s, e) => { lock (numbers) numbers.Add(e.Ping.PingNumber); arrived.Set(); };
                 controller.Start();
-                while (numbers.Count < 5) Assert.True(arrived.WaitOne(5000));
+                Func<int, bool> fewer = n => { lock (numbers) return numbers.Count < n; };
+                while (fewer(5)) Assert.True(arrived.WaitOne(5000));
                 controller.Pause();
                 Thread.Sleep(200);
                 int[] forward;
@@ -52,7 +53,7 @@ namespace ProViewer4.Tests
                 Assert.Equal(Enumerable.Range(0, forward.Length), forward);
 
                 controller.PlayAtSpeed(-2);
-                while (numbers.Count < 3) Assert.True(arrived.WaitOne(5000));
+                while (fewer(3)) Assert.True(arrived.WaitOne(5000));
                 controller.Pause();
                 Thread.Sleep(200);
                 lock (numbers)
@@ -64,7 +65,8 @@ namespace ProViewer4.Tests
                 var fetched = new ManualResetEventSlim();
                 controller.GetPing(7, fetched.Set);
                 Assert.True(fetched.Wait(5000));
-                lock (numbers) Assert.Contains(7, numbers);
+                Func<bool> seen = () => { lock (numbers) return numbers.Contains(7); };
+                while (!seen()) Assert.True(arrived.WaitOne(5000));
                 controller.Stop();
             }
         }

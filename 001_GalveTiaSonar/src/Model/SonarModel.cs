@@ -142,7 +142,7 @@ namespace GalveTia.Sonar.Model
             public IImage Image
             {
                 get;
-                internal set;
+                set;
             }
             public bool UseForDisplay
             {

@@ -38,6 +38,7 @@ namespace GalveTia.Sonar.SdkWrapper
         /// </summary>
         public static implicit operator ZALVENOR.Sonar(SonarModel model)
         {
+            if (model == null) { return null; }
             lock (model._SdkLock) { return model._Sdk; }
         }
 

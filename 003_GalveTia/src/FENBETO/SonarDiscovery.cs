@@ -12,7 +12,7 @@ namespace FENBETO
             this.Timeout = 5;
         }
 
-        private HeadInfo[] FillHeadInfo(Sonar s)
+        public HeadInfo[] FillHeadInfo(Sonar s)
         {
             int numHeads = s.HeadCount;
             List<HeadInfo> headInfo = new List<HeadInfo>();

@@ -3,15 +3,14 @@
 using System;
 using System.Globalization;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GalveTia.Wpf.Helpers;
-using GalveTia.Wpf.SonarNetwork;
 using System.Windows.Data;
 using ProViewer4.ViewModels;
 using GalveTia.Sonar;
 using GalveTia.Unit;
-using GalveTia.Sonar.Resources;
 using System.Windows;
 
 #endregion // Using Directives
@@ -41,6 +40,17 @@ namespace ProViewer4.Controls
       // before FPGA. Its visibility follows Wedge.IsNetworkSonarConnected through the converter.
       item.SetBinding( VisibilityProperty, new Binding( "Wedge.IsNetworkSonarConnected" ) { Source = viewModel, Converter = new VisToBool() { Inverted = true, Not = false } } );
       this.TabControl.Items.Insert( 4, item );
+
+      this.UnitSettings.ItemsSource = ProViewerViewModel.Unit.Configurations;
+      // The window's hot keys are set up when it has loaded; they are listed when this menu shows.
+      this.IsVisibleChanged += ( s, e ) =>
+      {
+        var window = Window.GetWindow( this );
+        if ( this.IsVisible && window != null )
+        {
+          this.HotKeys.ItemsSource = window.InputBindings.OfType<InputBinding>( ).Where( b => b.Gesture is KeyGesture ).ToList( );
+        }
+      };
     }
 
     #endregion // Constructors
@@ -369,6 +379,16 @@ namespace ProViewer4.Controls
         this.FPGA_Val.Text = resp.ToString( "D" );
         FPGA_Hex.Content = String.Format( "0x{0:X}", resp );
       } );
+    }
+
+    private void ResetClicked( object sender, RoutedEventArgs e )
+    {
+      ProViewerViewModel viewModel = this.FindViewModel();
+      ZALVENOR.Sonar instance = viewModel == null || viewModel.Sonar == null ? null : viewModel.Sonar.SdkModel;
+      if ( instance == null )
+        return;
+
+      InternalSDKHelper.ExecuteInternalMethod( "ResetFPGA", instance, new object[0], () => { } );
     }
 
     private void Button_Click( object sender, RoutedEventArgs e )

@@ -12,9 +12,8 @@ using GalveTia.Wpf.Commands;
 using ProViewer4.BugzScout;
 using ProViewer4.Interfaces;
 using System.IO;
-using ProViewer4.HammerToolDetection;
 using System.Windows.Markup;
-using ProViewer4.Trace;
+using GalveTia.Wpf.Helpers;
 using System.Net.NetworkInformation;
 
 namespace ProViewer4.ViewModels

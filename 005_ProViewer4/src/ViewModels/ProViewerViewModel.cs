@@ -19,12 +19,8 @@ using FENBETO;
 using GalveTia.FENBETO;
 using GalveTia.Sonar.Helpers;
 using GalveTia.Sonar.Mock;
-using GalveTia.Sonar.Mock.Playback;
 using GalveTia.Sonar.Interfaces;
-using GalveTia.Sonar.SeebyteTracking;
 using GalveTia.Sonar.Wpf;
-using GalveTia.Sonar.Wpf.Models;
-using GalveTia.Sonar.Wpf.ViewModels;
 using GalveTia.Wpf;
 using GalveTia.Wpf.Commands;
 using GalveTia.Wpf.Helpers;
@@ -430,7 +426,7 @@ namespace ProViewer4.ViewModels
             }
         }
 
-        private ObservableCollection<GPSViewModel> _loadedGPSConfigs;
+        private ObservableCollection<GPSViewModel> _loadedGPSConfigs = new ObservableCollection<GPSViewModel>();
 
         /// <summary>
         /// Created on first read, so it never returns null unless null is set explicitly.
@@ -1072,7 +1068,7 @@ namespace ProViewer4.ViewModels
         }
 
 
-        SonarModel _sonarModel;
+        ProViewer4.Models.SonarModel _sonarModel;
         #endregion Properties
 
         #region Public Methods
@@ -1109,7 +1105,7 @@ namespace ProViewer4.ViewModels
             // instead.
             while (true)
             {
-                path = path ?? System.IO.Path.Combine(this.TemporaryRecordDirectory, Utility.DateStringGenerator.generate(".son"));
+                path = path ?? System.IO.Path.Combine(this.TemporaryRecordDirectory, DateStringGenerator.generate(".son"));
                 if (!File.Exists(path))
                     break;
 
@@ -1782,7 +1778,7 @@ namespace ProViewer4.ViewModels
             }
             if (c.RMC_COG_Enabled)
             {
-                p.enableString(NMEAString.RMC_BVT);
+                p.enableString(NMEAString.RMC_COG);
             }
             if (c.HDG_Enabled)
             {
@@ -1836,7 +1832,7 @@ namespace ProViewer4.ViewModels
             {
                 return Assembly.GetExecutingAssembly().GetExportedTypes()
                     .Where(t => !t.IsInterface)
-                    .Where(t => t.IsSubclassOf(typeof(System.Xml.Serialization.IXmlSerializable))).ToArray();
+                    .Where(t => typeof(System.Xml.Serialization.IXmlSerializable).IsAssignableFrom(t)).ToArray();
             }
         }
 

@@ -1,5 +1,6 @@
 using GalveTia.Sonar.Interfaces;
 using GalveTia.FENBETO;
+using GalveTia.Wpf.Helpers;
 
 namespace ProViewer4.ViewModels
 {
@@ -125,15 +126,15 @@ namespace ProViewer4.ViewModels
         {
             if (parity == "None")
             {
-                return ParityOptions.NoParity;
+                return ParityOptions.PARITY_NONE;
             }
             if (parity == "Even")
             {
-                return ParityOptions.EvenParity;
+                return ParityOptions.PARITY_EVEN;
             }
             if (parity == "Odd")
             {
-                return ParityOptions.OddParity;
+                return ParityOptions.PARITY_ODD;
             }
 
             throw new System.ArgumentOutOfRangeException("parity", parity,
@@ -145,9 +146,9 @@ namespace ProViewer4.ViewModels
             switch (stopBits)
             {
                 case 1:
-                    return StopBitsOptions.StopBits1;
+                    return StopBitsOptions.STOP_1;
                 case 2:
-                    return StopBitsOptions.StopBits2;
+                    return StopBitsOptions.STOP_2;
                 default:
                     throw new System.ArgumentOutOfRangeException("stopBits", stopBits,
                                                                  "Could not convert stopBits integer");

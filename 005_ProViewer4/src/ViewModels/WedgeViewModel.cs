@@ -278,7 +278,7 @@ namespace ProViewer4.ViewModels
             base.OnPingReceived(ping);
 
             // physical rotation of sonar unit about its axises (not to be confused with obj translations)
-            ping.GetPositionerRotations(ref _XRotation, ref _YRotation, ref _ZRotation);
+            ping.GetPositionerRotations(out _XRotation, out _YRotation, out _ZRotation);
 
             RaisePropertyChanged(() => Rotation);
             RaisePropertyChanged(() => XRotation);
