@@ -371,7 +371,7 @@ API int OBNOROColorMapper_SetGamma(colormap_t *c, float gamma)
 
 API int OBNOROColorMapper_SetThresholds(colormap_t *c, int top, int bottom)
 {
-    if (top <= bottom)
+    if (top < bottom)
         return Z_BAD_ARGUMENT;
     c->top = top;
     c->bottom = bottom;
@@ -412,14 +412,14 @@ API int OBNOROColorMapper_MapImage(colormap_t *c, const magimage_t *m, colorimag
             if (m->pixels[i] < bottom) bottom = m->pixels[i];
         }
         c->top = top > c->top_minimum ? top : c->top_minimum;
-        c->bottom = bottom < c->top ? bottom : c->top - 1;
+        c->bottom = bottom < c->top ? bottom : c->top;
     }
     colorimage_t *img = malloc(sizeof *img);
     img->width = m->width;
     img->height = m->height;
     img->pixels = malloc(n * sizeof *img->pixels + 1);
     for (size_t i = 0; i < n; i++) {
-        double t = ((double)m->pixels[i] - c->bottom) / (c->top - c->bottom);
+        double t = c->top > c->bottom ? ((double)m->pixels[i] - c->bottom) / (c->top - c->bottom) : m->pixels[i] > c->bottom;
         t = t <= 0 ? 0 : t >= 1 ? 1 : pow(t, 1 / c->gamma);
         double at = t * (c->count - 1);
         int k = at >= c->count - 1 ? c->count - 2 : (int)at;
