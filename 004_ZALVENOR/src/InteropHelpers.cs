@@ -44,6 +44,19 @@ namespace ZALVENOR
 			return Encoding.UTF8.GetString(bytes, 0, length);
 		}
 
+		/// <summary>
+		/// Keeps the wrapper that made a native call alive until the call has returned, then
+		/// reports a nonzero status as SdkException.
+		/// </summary>
+		internal static void Check(object wrapper, int returnCode)
+		{
+			GC.KeepAlive(wrapper);
+			if (returnCode != 0)
+			{
+				throw new SdkException(returnCode);
+			}
+		}
+
 		internal static byte[] StringToUtf8Ptr(String str)
 		{
 			// Encoding.Unicode is UTF-16, the form .NET strings use. The result carries no

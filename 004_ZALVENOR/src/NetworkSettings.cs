@@ -42,14 +42,14 @@ namespace ZALVENOR
             get
             {
                 int mode;
-                Check(NativeMethods.BVTNetworkSettings_GetAddressMode(Live(), out mode));
+                InteropHelpers.Check(this, NativeMethods.BVTNetworkSettings_GetAddressMode(Live(), out mode));
                 return (AddressMode)mode;
             }
         }
 
         public void SetAddressMode(AddressMode mode)
         {
-            Check(NativeMethods.BVTNetworkSettings_SetAddressMode(Live(), (int)mode));
+            InteropHelpers.Check(this, NativeMethods.BVTNetworkSettings_SetAddressMode(Live(), (int)mode));
         }
 
         public bool DHCPServerEnabled
@@ -57,14 +57,14 @@ namespace ZALVENOR
             get
             {
                 int enabled;
-                Check(NativeMethods.BVTNetworkSettings_GetDHCPServerEnabled(Live(), out enabled));
+                InteropHelpers.Check(this, NativeMethods.BVTNetworkSettings_GetDHCPServerEnabled(Live(), out enabled));
                 return enabled > 0;
             }
         }
 
         public void SetDHCPServerEnabled(bool enable)
         {
-            Check(NativeMethods.BVTNetworkSettings_SetDHCPServerEnabled(Live(), enable ? 1 : 0));
+            InteropHelpers.Check(this, NativeMethods.BVTNetworkSettings_SetDHCPServerEnabled(Live(), enable ? 1 : 0));
         }
 
         public string IPv4Address
@@ -74,7 +74,7 @@ namespace ZALVENOR
 
         public void SetIPv4Address(string address)
         {
-            Check(NativeMethods.BVTNetworkSettings_SetIPv4Address(Live(), InteropHelpers.StringToUtf8Ptr(address)));
+            InteropHelpers.Check(this, NativeMethods.BVTNetworkSettings_SetIPv4Address(Live(), InteropHelpers.StringToUtf8Ptr(address)));
         }
 
         public string SubnetMask
@@ -84,7 +84,7 @@ namespace ZALVENOR
 
         public void SetSubnetMask(string mask)
         {
-            Check(NativeMethods.BVTNetworkSettings_SetSubnetMask(Live(), InteropHelpers.StringToUtf8Ptr(mask)));
+            InteropHelpers.Check(this, NativeMethods.BVTNetworkSettings_SetSubnetMask(Live(), InteropHelpers.StringToUtf8Ptr(mask)));
         }
 
         public string Gateway
@@ -94,7 +94,7 @@ namespace ZALVENOR
 
         public void SetGateway(string gateway)
         {
-            Check(NativeMethods.BVTNetworkSettings_SetGateway(Live(), InteropHelpers.StringToUtf8Ptr(gateway)));
+            InteropHelpers.Check(this, NativeMethods.BVTNetworkSettings_SetGateway(Live(), InteropHelpers.StringToUtf8Ptr(gateway)));
         }
 
         public string IPv4MulticastAddress
@@ -104,14 +104,14 @@ namespace ZALVENOR
 
         public void SetIPv4MulticastAddress(string address)
         {
-            Check(NativeMethods.BVTNetworkSettings_SetIPv4MulticastAddress(Live(), InteropHelpers.StringToUtf8Ptr(address)));
+            InteropHelpers.Check(this, NativeMethods.BVTNetworkSettings_SetIPv4MulticastAddress(Live(), InteropHelpers.StringToUtf8Ptr(address)));
         }
 
         private string GetString(Func<HandleRef, byte[], int, int> getter)
         {
             // As elsewhere, 255 of 256 bytes are offered, so the text always ends in a zero.
             byte[] buffer = new byte[256];
-            Check(getter(Live(), buffer, 255));
+            InteropHelpers.Check(this, getter(Live(), buffer, 255));
             return InteropHelpers.Utf8ToString(buffer);
         }
 
@@ -119,15 +119,6 @@ namespace ZALVENOR
         {
             if (_disposed) { throw new ObjectDisposedException("BVTNetworkSettings"); }
             return _handle;
-        }
-
-        private void Check(int returnCode)
-        {
-            GC.KeepAlive(this);
-            if (returnCode != 0)
-            {
-                throw new SdkException(returnCode);
-            }
         }
 
         private static class NativeMethods

@@ -47,7 +47,7 @@ namespace ZALVENOR
             out double x_axis_degrees, out double y_axis_degrees, out double z_axis_degrees,
             out double x_axis_offset, out double y_axis_offset, out double z_axis_offset)
         {
-            Check(NativeMethods.BVTOrientation_GetData(Live(), out source, out target,
+            InteropHelpers.Check(this, NativeMethods.BVTOrientation_GetData(Live(), out source, out target,
                 out x_axis_degrees, out y_axis_degrees, out z_axis_degrees,
                 out x_axis_offset, out y_axis_offset, out z_axis_offset));
         }
@@ -56,7 +56,7 @@ namespace ZALVENOR
             double x_axis_degrees, double y_axis_degrees, double z_axis_degrees,
             double x_axis_offset, double y_axis_offset, double z_axis_offset)
         {
-            Check(NativeMethods.BVTOrientation_SetData(Live(), source, target,
+            InteropHelpers.Check(this, NativeMethods.BVTOrientation_SetData(Live(), source, target,
                 x_axis_degrees, y_axis_degrees, z_axis_degrees, x_axis_offset, y_axis_offset, z_axis_offset));
         }
 
@@ -69,7 +69,7 @@ namespace ZALVENOR
             out int y_raw, out int y_affected, out int y_dir,
             out int z_raw, out int z_affected, out int z_dir)
         {
-            Check(NativeMethods.BVTOrientation_GetPanTiltCalibrationData(Live(), out head_orientation,
+            InteropHelpers.Check(this, NativeMethods.BVTOrientation_GetPanTiltCalibrationData(Live(), out head_orientation,
                 out x_raw, out x_affected, out x_dir, out y_raw, out y_affected, out y_dir,
                 out z_raw, out z_affected, out z_dir));
         }
@@ -79,7 +79,7 @@ namespace ZALVENOR
             int y_raw, int y_affected, int y_dir,
             int z_raw, int z_affected, int z_dir)
         {
-            Check(NativeMethods.BVTOrientation_SetPanTiltCalibrationData(Live(), head_orientation,
+            InteropHelpers.Check(this, NativeMethods.BVTOrientation_SetPanTiltCalibrationData(Live(), head_orientation,
                 x_raw, x_affected, x_dir, y_raw, y_affected, y_dir, z_raw, z_affected, z_dir));
         }
 
@@ -91,29 +91,20 @@ namespace ZALVENOR
             get
             {
                 double timestamp;
-                Check(NativeMethods.BVTOrientation_GetTimestamp(Live(), out timestamp));
+                InteropHelpers.Check(this, NativeMethods.BVTOrientation_GetTimestamp(Live(), out timestamp));
                 return timestamp;
             }
         }
 
         public void SetTimestamp(double timestamp)
         {
-            Check(NativeMethods.BVTOrientation_SetTimestamp(Live(), timestamp));
+            InteropHelpers.Check(this, NativeMethods.BVTOrientation_SetTimestamp(Live(), timestamp));
         }
 
         private HandleRef Live()
         {
             if (_disposed) { throw new ObjectDisposedException("BVTOrientation"); }
             return _handle;
-        }
-
-        private void Check(int returnCode)
-        {
-            GC.KeepAlive(this);
-            if (returnCode != 0)
-            {
-                throw new SdkException(returnCode);
-            }
         }
 
         private static class NativeMethods

@@ -47,7 +47,7 @@ namespace ZALVENOR
             get
             {
                 int count;
-                Check(NativeMethods.OBNORORangeProfile_GetCount(Live(), out count));
+                InteropHelpers.Check(this, NativeMethods.OBNORORangeProfile_GetCount(Live(), out count));
                 return count;
             }
         }
@@ -57,7 +57,7 @@ namespace ZALVENOR
             get
             {
                 float angle;
-                Check(NativeMethods.OBNORORangeProfile_GetFOVMinAngle(Live(), out angle));
+                InteropHelpers.Check(this, NativeMethods.OBNORORangeProfile_GetFOVMinAngle(Live(), out angle));
                 return angle;
             }
         }
@@ -67,7 +67,7 @@ namespace ZALVENOR
             get
             {
                 float angle;
-                Check(NativeMethods.OBNORORangeProfile_GetFOVMaxAngle(Live(), out angle));
+                InteropHelpers.Check(this, NativeMethods.OBNORORangeProfile_GetFOVMaxAngle(Live(), out angle));
                 return angle;
             }
         }
@@ -77,7 +77,7 @@ namespace ZALVENOR
             get
             {
                 ushort threshold;
-                Check(NativeMethods.OBNORORangeProfile_GetIntensityThreshold(Live(), out threshold));
+                InteropHelpers.Check(this, NativeMethods.OBNORORangeProfile_GetIntensityThreshold(Live(), out threshold));
                 return threshold;
             }
         }
@@ -87,7 +87,7 @@ namespace ZALVENOR
             get
             {
                 double resolution;
-                Check(NativeMethods.OBNORORangeProfile_GetRangeResolution(Live(), out resolution));
+                InteropHelpers.Check(this, NativeMethods.OBNORORangeProfile_GetRangeResolution(Live(), out resolution));
                 return resolution;
             }
         }
@@ -97,7 +97,7 @@ namespace ZALVENOR
         /// </summary>
         public void CopyRangeValues(float[] ranges, int count)
         {
-            Check(NativeMethods.OBNORORangeProfile_CopyRangeValues(Live(), ranges, count));
+            InteropHelpers.Check(this, NativeMethods.OBNORORangeProfile_CopyRangeValues(Live(), ranges, count));
         }
 
         /// <summary>
@@ -105,27 +105,18 @@ namespace ZALVENOR
         /// </summary>
         public void CopyBearingValues(float[] bearings, int count)
         {
-            Check(NativeMethods.OBNORORangeProfile_CopyBearingValues(Live(), bearings, count));
+            InteropHelpers.Check(this, NativeMethods.OBNORORangeProfile_CopyBearingValues(Live(), bearings, count));
         }
 
         public void CopyIntensityValues(ushort[] intensities, int count)
         {
-            Check(NativeMethods.OBNORORangeProfile_CopyIntensityValues(Live(), intensities, count));
+            InteropHelpers.Check(this, NativeMethods.OBNORORangeProfile_CopyIntensityValues(Live(), intensities, count));
         }
 
         private HandleRef Live()
         {
             if (_disposed) { throw new ObjectDisposedException("OBNORORangeProfile"); }
             return _handle;
-        }
-
-        private void Check(int returnCode)
-        {
-            GC.KeepAlive(this);
-            if (returnCode != 0)
-            {
-                throw new SdkException(returnCode);
-            }
         }
 
         private static class NativeMethods
