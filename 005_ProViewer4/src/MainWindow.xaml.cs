@@ -44,6 +44,7 @@ namespace ProViewer4
                 InitializeComponent( );
 
                 _applicationViewModel = (ProViewerViewModel)DataContext;
+                PingImageControl.ImageView.RangeOverlay.SetBinding( RangeGrid.TrimToStartRangeProperty, new System.Windows.Data.Binding( "TrimRangeGridToStartRange" ) { Source = _applicationViewModel } );
                 ContentRendered += OnContentRendered;
 
                 // Marking popup clicks as handled stops them from bubbling to the window's
@@ -790,6 +791,7 @@ namespace ProViewer4
             AddHotkey( RotatePingForward, new KeyGesture( Key.F6, ModifierKeys.None, "Rotate Forward" ) );
             AddHotkey( RotatePingBackward, new KeyGesture( Key.F5, ModifierKeys.None, "Rotate Backward" ) );
             AddHotkey( ResetView, new KeyGesture( Key.Escape, ModifierKeys.None, "Reset View" ) );
+            AddHotkey( _applicationViewModel.HelpCommand, new KeyGesture( Key.F1, ModifierKeys.None, "Help" ) );
         }
 
         private void SavePingWedgeViewToImageOnDisk()
