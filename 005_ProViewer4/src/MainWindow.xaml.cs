@@ -231,7 +231,7 @@ namespace ProViewer4
         private void AddVideoFrame( object sender, ImageEventArgs e )
         {
             // This handler stays subscribed only while a video export runs. A null creator means
-            // the export has closed and the frame is dropped.
+            // the export has closed and the frame is dropped, here or when the queued capture runs.
             if ( _videoCreator == null )
             {
                 return;
@@ -241,8 +241,13 @@ namespace ProViewer4
             // scheduled on the UI thread.
             Action addFrameOnUiThread = ( ) =>
             {
-                _videoCreator.CurrentFrame = _FrameSource;
-                _videoCreator.AddFrame( );
+                var videoCreator = _videoCreator;
+                if ( videoCreator == null )
+                {
+                    return;
+                }
+                videoCreator.CurrentFrame = _FrameSource;
+                videoCreator.AddFrame( );
             };
 
             addFrameOnUiThread.ScheduleOnUiThread( );

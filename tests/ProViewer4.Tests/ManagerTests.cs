@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using GalveTia.FENBETO;
@@ -28,6 +29,19 @@ namespace ProViewer4.Tests
             return sonar;
         }
 
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        private static bool IsOpen(string path)
+        {
+            var buffer = new byte[4096];
+            return Directory.GetFiles("/proc/self/fd").Any(fd =>
+            {
+                int length = readlink(fd, buffer, buffer.Length);
+                return length > 0 && Encoding.UTF8.GetString(buffer, 0, length) == path;
+            });
+        }
+
         private static bool Contains(string path, string text)
         {
             return Encoding.UTF8.GetString(File.ReadAllBytes(path)).Contains(text);
@@ -44,6 +58,8 @@ namespace ProViewer4.Tests
             using (var recorder = new FileManager(target, source, _factory) { MaxFileSizeMb = 0.2, NavIsAsync = true })
             {
                 var end = new ManualResetEventSlim();
+                var saved = new ManualResetEventSlim();
+                recorder.DoneSaving += (s, e) => saved.Set();
                 controller.PingReceived += recorder.OnNewPing;
                 controller.PingReceived += (s, e) => { lock (played) played.Add(e.Ping.TimeStamp); if (e.Ping.PingNumber == Recording.PingCount - 1) end.Set(); };
                 recorder.Start();
@@ -56,10 +72,12 @@ namespace ProViewer4.Tests
                 Thread.Sleep(300);
                 files = recorder.Stop();
                 controller.Stop();
+                Assert.True(saved.Wait(5000));
             }
             try
             {
                 Assert.True(files.Length >= 2, "no split: " + string.Join(", ", files));
+                Assert.DoesNotContain(files, IsOpen);
                 Assert.True(Contains(files[0], "mark-key") && Contains(files[0], "mark-text"));
                 Assert.True(Contains(files[0], "NAV "));
                 var recorded = files.SelectMany(f =>

@@ -55,10 +55,22 @@ namespace ProViewer4.Tests
                 () => Assert.True(model.OpenSonarFile(_recording.Path)));
             Assert.True(model.IsConnectedFile);
             Assert.True(image.Image.Width > 0);
-            Assert.Equal(1, image.Ping.Head.HeadID);
+            Assert.Equal(0, image.Ping.Head.HeadID);
             model.DisconnectSonar();
             Assert.False(model.IsConnectedFile);
             Assert.False(model.OpenSonarFile("/nonexistent/recording.son"));
+        }
+
+        [Fact]
+        public void MainModelKeepsRealTimeAndPlayOnceForTheSonarItOpens()
+        {
+            var model = new MainModel();
+            model.Sonar.IsRealTime = true;
+            model.Sonar.IsPlaybackOneTime = true;
+            Assert.True(model.OpenSonarFile(_recording.Path));
+            Assert.True(model.SonarRun.IsRealTime);
+            Assert.True(model.SonarRun.IsPlaybackOneTime);
+            model.DisconnectSonar();
         }
 
         [Fact]

@@ -5,12 +5,13 @@ using ZALVENOR;
 namespace ProViewer4.Tests
 {
     /// <summary>
-    /// A .son file of pings from head 1 of the simulated sonar; every fifth ping carries a
-    /// position (latitude 50 + ping/100).
+    /// A .son file of pings from both heads of the simulated sonar, 20 of head 0 and 12 of
+    /// head 1; every fifth ping carries a position (latitude 50 + ping/100).
     /// </summary>
     public sealed class Recording : IDisposable
     {
         public const int PingCount = 12;
+        public const int Head0PingCount = 20;
         public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".son");
 
         public Recording()
@@ -20,19 +21,22 @@ namespace ProViewer4.Tests
             {
                 live.Open("NET", "127.0.0.1");
                 file.CreateFile(Path, live, "");
-                var source = live.GetHead(1);
-                var target = file.GetHead(1);
-                source.SetPingInterval(5);
-                for (int i = 0; i < PingCount; i++)
+                foreach (int h in new[] { 0, 1 })
                 {
-                    var ping = source.GetPing(-1).Copy();
-                    if (i % 5 == 0)
+                    var source = live.GetHead(h);
+                    var target = file.GetHead(h);
+                    source.SetPingInterval(5);
+                    for (int i = 0; i < (h == 0 ? Head0PingCount : PingCount); i++)
                     {
-                        var nav = new NavData();
-                        nav.SetLatitude(50 + i / 100.0);
-                        ping.SetNavData(nav);
+                        var ping = source.GetPing(-1).Copy();
+                        if (i % 5 == 0)
+                        {
+                            var nav = new NavData();
+                            nav.SetLatitude(50 + i / 100.0);
+                            ping.SetNavData(nav);
+                        }
+                        target.PutPing(ping);
                     }
-                    target.PutPing(ping);
                 }
             }
         }

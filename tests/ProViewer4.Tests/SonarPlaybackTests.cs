@@ -72,6 +72,30 @@ namespace ProViewer4.Tests
         }
 
         [Fact]
+        public void ASwitchedHeadOfARecordingPlaysItsOwnPingsRound()
+        {
+            using (var controller = Open("File", _recording.Path, 0))
+            {
+                var numbers = new List<int>();
+                var wrapped = new ManualResetEventSlim();
+                controller.PingReceived += (s, e) =>
+                {
+                    if (e.Ping.Head.HeadID != 1) return;
+                    lock (numbers)
+                    {
+                        numbers.Add(e.Ping.PingNumber);
+                        if (numbers.Count > 1 && numbers[numbers.Count - 2] == Recording.PingCount - 1 && e.Ping.PingNumber == 0) wrapped.Set();
+                    }
+                };
+                controller.Start();
+                controller.HeadIndex = 1;
+                Assert.True(wrapped.Wait(10000));
+                Assert.True(controller.IsRunning);
+                controller.Stop();
+            }
+        }
+
+        [Fact]
         public void SonarModelMakesXyImagesAndRThetaImagesWhenXyIsOff()
         {
             using (var controller = Open("File", _recording.Path, 1))

@@ -170,6 +170,10 @@ namespace GalveTia.Sonar.FENBETO
 
 				_Head = _heads[_headIndex];
 
+				// The new head plays its own pings, as the constructor sets them.
+				StartPingNr = 0;
+				StopPingNr = _Head.PingCount - 1;
+
 				Start(true);
 			}
 		}

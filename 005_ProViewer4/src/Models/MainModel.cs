@@ -111,6 +111,8 @@ namespace ProViewer4.Models
         {
             var old = SonarRun;
             old.Stop();
+            controller.IsRealTime = old.IsRealTime;
+            controller.IsPlaybackOneTime = old.IsPlaybackOneTime;
             Sonar.UpdateSonar(ColorMapper, controller);
             SonarRun = controller;
             IsConnectedFile = isFile;

@@ -47,7 +47,7 @@ namespace ProViewer4.Models
             GPSMgr.StatusChanged += (s, e) => NavStatusChanged(this, e);
             PTMgr = new PanTiltManager();
             PTMgr.PanOrTiltAngleChanged += OnPanTiltAngleChanged;
-            _mainModel.SonarPingReceived += OnPing;
+            _mainModel.Sonar.PingShown += OnPing;
             _mainModel.Sonar.ImageDataReceived += OnImage;
             _mainModel.Sonar.NavDataReceived += (s, e) => Stream(_viewModel.StreamNavdata, "NAV ", NavText(e.Data));
         }
@@ -125,6 +125,13 @@ namespace ProViewer4.Models
             };
             recorder.FileSplit += (s, e) => { _currentRecordFile = e.SavedFiles.Last(); RaisePropertyChanged(() => CurrentRecordFile); };
             _currentRecordFile = path;
+            var controller = _mainModel.SonarRun;
+            if (controller.Sonar.IsFile)
+            {
+                // A file is recorded (exported) from the ping on show, which GetPing fetched and
+                // which PingShown therefore leaves out.
+                recorder.putPing(controller.CurrentHead.GetPing(controller.PingIndex));
+            }
             recorder.Start();
             _recorder = recorder;
             RaisePropertyChanged(() => Recording);

@@ -1,3 +1,4 @@
+using System;
 using GalveTia.Sonar.FENBETO;
 using GalveTia.Sonar.Interfaces;
 
@@ -6,7 +7,7 @@ namespace ProViewer4.Models
     /// <summary>
     /// The sonar model of ProViewer4: besides the image it shows, it makes the XY and R-Theta
     /// images that the data stream needs (RequiresXy, RequiresRTheta); those are raised through
-    /// ImageDataReceived with UseForDisplay false.
+    /// ImageDataReceived with UseForDisplay false. PingShown follows the shown image of each ping.
     /// </summary>
     public class SonarModel : GalveTia.Sonar.Model.SonarModel
     {
@@ -25,6 +26,13 @@ namespace ProViewer4.Models
 
         public bool RequiresXy { get; set; }
         public bool RequiresRTheta { get; set; }
+
+        /// <summary>
+        /// Raised for a ping that playback brought (not one fetched by GetPing) once every
+        /// ImageDataReceived handler of its shown image has run, so an export that ends at that
+        /// ping has ended before the recorder hears of it.
+        /// </summary>
+        public event EventHandler<PingEventArgs> PingShown = (s, e) => { };
 
         public override void UpdateSonar(IColorMapper colorMapper, SonarController sonarRun)
         {
@@ -47,6 +55,26 @@ namespace ProViewer4.Models
             if (properties.Image == null && RequiresRTheta)
             {
                 properties.Image = _streamGenerator.GetImageRTheta(ping, _colorMapper);
+            }
+        }
+
+        protected override void ImageXyExpose(ref ImageThreadProperties properties, IPing ping, bool external)
+        {
+            base.ImageXyExpose(ref properties, ping, external);
+            Shown(properties, ping, external);
+        }
+
+        protected override void ImageRThetaExpose(ref ImageThreadProperties properties, IPing ping, bool external)
+        {
+            base.ImageRThetaExpose(ref properties, ping, external);
+            Shown(properties, ping, external);
+        }
+
+        private void Shown(ImageThreadProperties properties, IPing ping, bool external)
+        {
+            if (properties.UseForDisplay && !external)
+            {
+                PingShown(this, new PingEventArgs(ping));
             }
         }
     }

@@ -1229,7 +1229,10 @@ namespace ProViewer4.ViewModels
                 if (ProViewer4.MessageBox.MessageResult.Yes == App.The.Interlocution.AskYesOrNo("Are you sure? The data you have just recorded will be permanently deleted", ProViewer4.MessageBox.MessageResult.Yes))
                     break;
             }
-            File.Delete(this.CurrentRecordFile);
+            foreach (var file in files)
+            {
+                File.Delete(file);
+            }
         }
 
         #endregion Public Methods

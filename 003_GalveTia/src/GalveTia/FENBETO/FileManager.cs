@@ -77,6 +77,18 @@ namespace GalveTia.FENBETO
             }
             return headdict;
         }
+
+        /// <summary>
+        /// Closes a finished file: its heads hold it open as well as its sonar.
+        /// </summary>
+        private static void Close(ISonar sonar, Dictionary<int, IHead> heads)
+        {
+            foreach( IHead head in heads.Values )
+            {
+                head.Dispose();
+            }
+            sonar.Dispose();
+        }
         #endregion
         #region Public Properties
         /// <summary>
@@ -354,6 +366,7 @@ namespace GalveTia.FENBETO
                             // Heads are built before both fields are replaced, so readers under
                             // the lock never see a new sonar with old heads.
                             Dictionary<int, IHead> nexHeads = CreateHeads(nexFile);
+                            Close( _fileSonar, _fileHeads );
                             _fileSonar = nexFile;
                             _fileHeads = nexHeads;
                         }
@@ -365,8 +378,8 @@ namespace GalveTia.FENBETO
                 }
             }
 
-            // The earlier file sonars from splits are not disposed here; only the current one is.
-            _fileSonar.Dispose();
+            // The earlier parts were closed at their splits; the current one is closed here.
+            Close( _fileSonar, _fileHeads );
             _fileSonar = null;
             _isCancellationRequested = false;
             // Raised on the worker thread, before the stopped signal is set.
