@@ -1,8 +1,9 @@
 /* Stand-in for the SDK's navigation controller (libzalvenor_navcontroller4). Initialize opens the
  * port name as a readable device file: a serial port (set up with the given line settings), a
  * FIFO or a plain file of NMEA lines, which is followed as it grows. Start runs a reader that
- * parses each enabled sentence into a new NavData (those of libzalvenor4); getNewMessage hands
- * them out in order and waits while there is none. See README. */
+ * parses each enabled sentence into a new NavData (those of libzalvenor4) that holds the whole fix
+ * so far, updated by that sentence; getNewMessage hands them out in order and waits while there
+ * is none. See README. */
 #include "zalvenor4.h"
 #include <ctype.h>
 #include <errno.h>
@@ -205,6 +206,7 @@ static void *parse(controller_t *c, const char *sentence)
         if (*f[8]) BVTNavData_SetHorizontalPrecisionError(nav, (float)atof(f[8]));
         if (*f[9]) BVTNavData_SetHeight(nav, (float)atof(f[9]));
         break;
+    case RMC_COG:
     case RMC:
         if (n < 10 || *f[2] != 'A')
             break;
@@ -256,6 +258,7 @@ static int take_sentence(controller_t *c, const char *sentence)
         return 0;
     pthread_mutex_lock(&c->lock);
     BVTNavData_Merge(c->latest, nav);
+    BVTNavData_CloneFrom(nav, c->latest);
     if (c->count == QUEUE) {
         BVTNavData_Destroy(c->queue[c->head]);
         c->head = (c->head + 1) % QUEUE;

@@ -95,20 +95,22 @@ namespace ProViewer4.Tests
         }
 
         [Fact]
-        public void NavigationManagerRaisesThePositionOfTheNmeaLines()
+        public void NavigationManagerKeepsTheWholeFixOfTheNmeaLines()
         {
             string port = Path.GetTempFileName();
-            File.WriteAllText(port, "$GPGLL,4916.45,N,12311.12,W,225444,A\r\n");
+            File.WriteAllText(port, "$GPGLL,4916.45,N,12311.12,W,225444,A\r\n$HEHDT,274.5,T\r\n");
             var parameters = new NavControllerParams();
             parameters.Init(port, 4800, DataBitsOptions.DataBits8, ParityOptions.PARITY_NONE, StopBitsOptions.STOP_1, FlowCtrlOptions.FlowNone);
             parameters.enableString(NMEAString.GLL);
+            parameters.enableString(NMEAString.HDT);
             var manager = new NavigationManager(_factory);
             manager.addController(parameters, "gps");
             var arrived = new ManualResetEventSlim();
             INavData data = null;
-            manager.NewData += (s, e) => { data = e.Data; arrived.Set(); };
+            manager.NewData += (s, e) => { if (e.Data.Heading.IsValid) { data = e.Data; arrived.Set(); } };
             manager.Start();
             Assert.True(arrived.Wait(5000));
+            Assert.Equal(274.5f, (float)data.Heading);
             Assert.Equal(49.274167, (double)data.Latitude, 5);
             Assert.Equal(-123.185333, (double)data.Longitude, 5);
             File.Delete(port);

@@ -252,9 +252,8 @@ namespace ProViewer4.ViewModels
                         continue;
                     }
                     IsConnecting = false;
-                    // This updates only the in-memory setting; it reaches disk when
-                    // Settings.Default.Save() runs.
-                    Settings.Default.PanTiltLastKnownComPort = pn;
+                    // SaveSettings writes the port found to the settings and to disk.
+                    PanTiltLastKnownComPort = pn;
                     // A freshly found mount is halted and given a known closed-loop speed before
                     // anyone can drive it.
                     _mgr.Stop();
@@ -377,7 +376,8 @@ namespace ProViewer4.ViewModels
         {
             get
             {
-                return new RelayCommand(_mgr.EmergencyStop, _mgr.GetIsConnected);
+                // Like StopCommand, it also ends a scan.
+                return new RelayCommand(() => { IsScanning = false; RaisePropertyChanged(() => IsScanning); _mgr.DoneMoving -= ScanPointReached; _mgr.EmergencyStop(); }, _mgr.GetIsConnected);
             }
         }
 
@@ -532,8 +532,8 @@ namespace ProViewer4.ViewModels
 
         private void StallHandler(object sender, PanTiltEventArgs e)
         {
-            // The motors are halted before the user is told of the stall.
-            _mgr.EmergencyStop();
+            // The motors are halted, and a scan ended, before the user is told of the stall.
+            EmergencyStop.Execute(null);
             Error = true;
             App.The.Interlocution.NotifyUserOfError("Pan/Tilt stall detected");
         }
