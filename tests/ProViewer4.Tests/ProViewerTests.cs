@@ -67,7 +67,7 @@ namespace ProViewer4.Tests
             var model = new MainModel();
             model.Sonar.IsRealTime = true;
             model.Sonar.IsPlaybackOneTime = true;
-            Assert.True(model.OpenSonarFile(_recording.Path));
+            First<PingEventArgs>(h => model.SonarPingReceived += h, () => Assert.True(model.OpenSonarFile(_recording.Path)));
             Assert.True(model.SonarRun.IsRealTime);
             Assert.True(model.SonarRun.IsPlaybackOneTime);
             model.DisconnectSonar();

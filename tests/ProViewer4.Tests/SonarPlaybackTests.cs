@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -77,9 +78,11 @@ namespace ProViewer4.Tests
             using (var controller = Open("File", _recording.Path, 0))
             {
                 var numbers = new List<int>();
+                var playing = new ManualResetEventSlim();
                 var wrapped = new ManualResetEventSlim();
                 controller.PingReceived += (s, e) =>
                 {
+                    playing.Set();
                     if (e.Ping.Head.HeadID != 1) return;
                     lock (numbers)
                     {
@@ -88,6 +91,7 @@ namespace ProViewer4.Tests
                     }
                 };
                 controller.Start();
+                Assert.True(playing.Wait(5000));
                 controller.HeadIndex = 1;
                 Assert.True(wrapped.Wait(10000));
                 Assert.True(controller.IsRunning);
@@ -116,6 +120,70 @@ namespace ProViewer4.Tests
                 model.UseXyForDisplay = false;
                 var rtheta = Collect<GalveTia.Sonar.Model.ImageEventArgs>(3, add => model.ImageDataReceived += (s, e) => add(e)).Last();
                 Assert.Equal(ImageType.TypeRTheta, ((ImageModel)rtheta.Image).Type);
+                controller.Stop();
+            }
+        }
+
+        [Fact]
+        public void SonarModelColoursTheShownPingByTheMapItsThresholdsAndGamma()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            using (var mapper = _factory.CreateColorMapper())
+            {
+                mapper.Load("Grayscale.cmap");
+                mapper.SetThresholds(20000, 40);
+                var model = new GalveTia.Sonar.Model.SonarModel(controller, mapper) { UseXyForDisplay = true };
+                var images = new BlockingCollection<IImage>();
+                model.ImageDataReceived += (s, e) => images.Add(e.Image);
+                controller.Start();
+                Assert.True(images.TryTake(out _, 10000));
+                controller.Pause();
+                Thread.Sleep(200);
+                Func<uint[]> redraw = () =>
+                {
+                    while (images.TryTake(out _)) { }
+                    model.RedrawImage(false);
+                    IImage taken;
+                    Assert.True(images.TryTake(out taken, 5000));
+                    var image = (ImageModel)taken;
+                    var pixels = new uint[image.Width * image.Height];
+                    image.CopyBits(pixels, (uint)pixels.Length);
+                    return pixels;
+                };
+                var grey = redraw();
+                Assert.Contains(grey, p => p == 0xFFFFFF);
+
+                mapper.Gamma = 2;
+                var lighter = redraw();
+                Assert.All(grey.Zip(lighter, (g, l) => (l & 0xFF) >= (g & 0xFF)), Assert.True);
+                Assert.Contains(grey.Zip(lighter, (g, l) => l != g), changed => changed);
+
+                mapper.Load("Copper.cmap");
+                uint r, gr, b;
+                mapper.GetTopColor(out r, out gr, out b);
+                var copper = redraw();
+                Assert.All(Enumerable.Range(0, grey.Length).Where(i => grey[i] == 0xFFFFFF), i => Assert.Equal(r << 16 | gr << 8 | b, copper[i]));
+
+                mapper.SetThresholds(40001, 40000);
+                Assert.All(redraw(), p => Assert.Equal(0u, p));
+                controller.Stop();
+            }
+        }
+
+        [Fact]
+        public void SonarModelFindsTheSeabedInTheRangeDataAboveItsThreshold()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            using (var mapper = _factory.CreateColorMapper())
+            {
+                var model = new GalveTia.Sonar.Model.SonarModel(controller, mapper) { ShowDetectionLine = true, RangeDataThreshold = 1000 };
+                model.SetXYImageSize(400, 300);
+                var found = Collect<IRangeData>(1, add => { model.RangeDataReceived += (s, e) => add(e.RangeData); controller.Start(); })[0];
+                Assert.Equal(1000, found.IntensityThreshold);
+                Assert.Contains(found.GetRanges(), range => range < controller.CurrentHead.StopRange);
+                model.RangeDataThreshold = ushort.MaxValue;
+                var none = Collect<IRangeData>(3, add => model.RangeDataReceived += (s, e) => add(e.RangeData)).Last();
+                Assert.All(none.GetRanges(), range => Assert.Equal(999f, range));
                 controller.Stop();
             }
         }
