@@ -377,7 +377,7 @@ namespace ProViewer4.ViewModels
             get
             {
                 // Like StopCommand, it also ends a scan.
-                return new RelayCommand(() => { IsScanning = false; RaisePropertyChanged(() => IsScanning); _mgr.DoneMoving -= ScanPointReached; _mgr.EmergencyStop(); }, _mgr.GetIsConnected);
+                return new RelayCommand(() => { EndScan(); _mgr.EmergencyStop(); }, _mgr.GetIsConnected);
             }
         }
 
@@ -386,7 +386,7 @@ namespace ProViewer4.ViewModels
             get
             {
                 return new RelayCommand(
-                    () => { IsScanning = false; RaisePropertyChanged(() => IsScanning); _mgr.DoneMoving -= ScanPointReached; _mgr.Stop();},
+                    () => { EndScan(); _mgr.Stop();},
                     _mgr.GetIsConnected);
             }
         }
@@ -536,6 +536,13 @@ namespace ProViewer4.ViewModels
             EmergencyStop.Execute(null);
             Error = true;
             App.The.Interlocution.NotifyUserOfError("Pan/Tilt stall detected");
+        }
+
+        private void EndScan()
+        {
+            IsScanning = false;
+            RaisePropertyChanged(() => IsScanning);
+            _mgr.DoneMoving -= ScanPointReached;
         }
 
         private void ScanPointReached(object sender, PanTiltEventArgs e)
