@@ -424,12 +424,14 @@ namespace ProViewer4
                 controller.IsRealTime = false;
                 controller.PingIndex = exportStartPing;
 
+                // The range check is attached before whenStarted, so it runs ahead of a video
+                // export's AddVideoFrame, which then queues no frame for the ping that ends the range.
+                App.ApplicationViewModel.MainModel.Sonar.ImageDataReceived += OnImageUpdated_WhenExportingVideo;
                 whenStarted( );
 
                 // Play through the buffer at real-time speed up to the end of our export range
                 // Since we're already respecting the estimated real-time speed of the sonar 
                 // we'll set the speed to 1 so we're not adversely affected by the user's settings
-                App.ApplicationViewModel.MainModel.Sonar.ImageDataReceived += OnImageUpdated_WhenExportingVideo;
                 // The handler is attached before playback resumes, so the first played ping
                 // already goes through the range check.
                 controller.PlayAtSpeed( 1 );
@@ -534,11 +536,15 @@ namespace ProViewer4
             {
                 // A live _videoCreator marks a video export. Otherwise this handler was attached
                 // by a subset export, which is ended by stopping the .son recording.
+                // The field is cleared first, so a capture that runs later drops its frame. The
+                // file is closed on the UI thread, after every capture queued before it.
                 if ( _videoCreator != null )
                 {
-                    _videoCreator.Close();
+                    var videoCreator = _videoCreator;
                     _videoCreator = null;
                     App.ApplicationViewModel.MainModel.Sonar.ImageDataReceived -= AddVideoFrame;
+                    Action closeVideo = ( ) => videoCreator.Close( );
+                    closeVideo.ScheduleOnUiThread( );
                 }
                 else
                 {
