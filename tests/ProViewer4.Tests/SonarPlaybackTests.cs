@@ -43,19 +43,20 @@ namespace ProViewer4.Tests
             {
                 var numbers = new List<int>();
                 var arrived = new AutoResetEvent(false);
-                controller.PingReceived += (s, e) => { lock (numbers) numbers.Add(e.Ping.PingNumber); arrived.Set(); };
+                int pauseAt = 5;
+                // The handler pauses before the next ping is asked for, so at most the two pings
+                // already in flight follow, however late this thread runs: no wrap.
+                controller.PingReceived += (s, e) => { lock (numbers) { numbers.Add(e.Ping.PingNumber); if (numbers.Count == pauseAt) controller.Pause(); } arrived.Set(); };
                 controller.Start();
                 Func<int, bool> fewer = n => { lock (numbers) return numbers.Count < n; };
                 while (fewer(5)) Assert.True(arrived.WaitOne(5000));
-                controller.Pause();
                 Thread.Sleep(200);
                 int[] forward;
-                lock (numbers) { forward = numbers.ToArray(); numbers.Clear(); }
+                lock (numbers) { forward = numbers.ToArray(); numbers.Clear(); pauseAt = 3; }
                 Assert.Equal(Enumerable.Range(0, forward.Length), forward);
 
                 controller.PlayAtSpeed(-2);
                 while (fewer(3)) Assert.True(arrived.WaitOne(5000));
-                controller.Pause();
                 Thread.Sleep(200);
                 lock (numbers)
                 {
