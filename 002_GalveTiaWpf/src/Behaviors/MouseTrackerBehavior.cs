@@ -47,6 +47,9 @@ namespace GalveTia.Wpf.Behaviors
             AssociatedObject.RemoveHandler(UIElement.MouseMoveEvent,
                 new MouseEventHandler(MouseEvent));
 
+            AssociatedObject.RemoveHandler(UIElement.MouseWheelEvent,
+                new MouseWheelEventHandler(MouseWheelEvent));
+
             AssociatedObject.MouseDown -= AssociatedObject_MouseDown;
         }
 

@@ -185,7 +185,7 @@ namespace GalveTia.Wpf.Controls
 
         /// <summary>
         /// With Invert the property already holds NewValue, so ConvertToVisual gives Maximum -
-        /// Maximum = 0 for the sliders' Minimum.
+        /// Maximum = 0 for the sliders' Minimum, and Maximum - Minimum for their Maximum.
         /// </summary>
         protected virtual void OnMaximumChanged(double? OldValue, double? NewValue)
         {
@@ -193,6 +193,8 @@ namespace GalveTia.Wpf.Controls
             {
                 LowerSlider.Minimum = ConvertToVisual(NewValue) ?? 0;
                 UpperSlider.Minimum = ConvertToVisual(NewValue) ?? 0;
+                LowerSlider.Maximum = ConvertToVisual(Minimum) ?? 10;
+                UpperSlider.Maximum = ConvertToVisual(Minimum) ?? 10;
             }
             else
             {

@@ -26,11 +26,11 @@ namespace GalveTia.Wpf.Helpers
         }
         private static XmlReader ReadXmlFromResource(string uri)
         {
-            return XmlReader.Create(ReadFromResource(uri));
+            return XmlReader.Create(ReadFromResource(uri), new XmlReaderSettings { CloseInput = true });
         }
         private static XmlReader ReadXmlFromEmbeddedResource(Assembly assembly, string resource)
         {
-            return XmlReader.Create(ReadFromEmbeddedResource(assembly,resource));
+            return XmlReader.Create(ReadFromEmbeddedResource(assembly,resource), new XmlReaderSettings { CloseInput = true });
         }
 
         /// <summary>
@@ -105,7 +105,8 @@ namespace GalveTia.Wpf.Helpers
 
         private static dynamic CreateWpf(XmlReader reader)
         {
-            return XamlReader.Load(reader);
+            using (reader)
+                return XamlReader.Load(reader);
         }
 
         private static dynamic CreateWpf(XmlReader reader, object context, IEnumerable<DynamicWpfBindingInfo> bindings)
@@ -114,7 +115,9 @@ namespace GalveTia.Wpf.Helpers
             // not trigger from the resource loaders.
             if (reader == null)
                 return null;
-            dynamic loaded=XamlReader.Load(reader);
+            dynamic loaded;
+            using (reader)
+                loaded=XamlReader.Load(reader);
             BindWpf(loaded, context, bindings);
             return loaded;
         }
