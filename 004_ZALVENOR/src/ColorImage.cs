@@ -14,6 +14,7 @@ namespace ZALVENOR
       /// </summary>
       readonly HandleRef _handle;
       bool _disposed = false;
+      readonly bool _owned = true;
 
       public ColorImage()
       {
@@ -27,6 +28,7 @@ namespace ZALVENOR
       internal ColorImage(IntPtr p)
         {
           _handle = new HandleRef(this, p);
+          _owned = false;
         }
 
         /// <summary>
@@ -54,7 +56,8 @@ namespace ZALVENOR
               return;
 
           _disposed = true;
-          NativeMethods.BVTColorImage_Destroy(_handle);
+          if (_owned)
+              NativeMethods.BVTColorImage_Destroy(_handle);
         }
 
         /// <summary>
@@ -116,13 +119,13 @@ namespace ZALVENOR
         /// Returns the value reported for the row as it stands. No pixel data is copied into
         /// managed memory here.
         /// </summary>
-        public UInt32 GetRow(int row)
+        public IntPtr GetRow(int row)
         {
 
             if (_disposed)
             throw new System.ObjectDisposedException("BVTColorImage");
 
-            UInt32 rowPointer;
+            IntPtr rowPointer;
             var result = NativeMethods.BVTColorImage_GetRow(_handle, row, out rowPointer);
             GC.KeepAlive(this);
 
@@ -135,7 +138,7 @@ namespace ZALVENOR
         /// <summary>
         /// Each read makes a native call and returns the reported value as it stands.
         /// </summary>
-        public UInt32 Bits
+        public IntPtr Bits
         {
             get
             {
@@ -143,7 +146,7 @@ namespace ZALVENOR
             if (_disposed)
             throw new System.ObjectDisposedException("BVTColorImage");
 
-            UInt32 bitsPointer;
+            IntPtr bitsPointer;
             var result = NativeMethods.BVTColorImage_GetBits(_handle, out bitsPointer);
             GC.KeepAlive(this);
 
@@ -521,10 +524,10 @@ namespace ZALVENOR
             public static extern Int32 BVTColorImage_SetPixel(HandleRef obj, int row, int col, UInt32 pixel);
 
             [DllImport("zalvenor4", EntryPoint="BVTColorImage_GetRow", CallingConvention=CallingConvention.Cdecl)]
-            public static extern Int32 BVTColorImage_GetRow(HandleRef obj, int row, out UInt32 rowPointer);
+            public static extern Int32 BVTColorImage_GetRow(HandleRef obj, int row, out IntPtr rowPointer);
 
             [DllImport("zalvenor4", EntryPoint="BVTColorImage_GetBits", CallingConvention=CallingConvention.Cdecl)]
-            public static extern Int32 BVTColorImage_GetBits(HandleRef obj, out UInt32 bitsPointer);
+            public static extern Int32 BVTColorImage_GetBits(HandleRef obj, out IntPtr bitsPointer);
 
             [DllImport("zalvenor4", EntryPoint="BVTColorImage_CopyBits", CallingConvention=CallingConvention.Cdecl)]
             public static extern Int32 BVTColorImage_CopyBits(HandleRef obj, UInt32[] data, UInt32 len);

@@ -127,8 +127,8 @@ namespace ZALVENOR
             }
         }
         /// <summary>
-        /// Reads into the same fixed 256-byte buffer used for the key, with the same 255-byte limit
-        /// passed to native code.
+        /// Reads into a buffer of MAX_TEXTLENGTH bytes, the longest text a mark holds, passed to
+        /// native code.
         /// </summary>
         public String TextString
         {
@@ -138,8 +138,8 @@ namespace ZALVENOR
                 
                 // As for KeyString, one spare zero byte keeps the result terminated whatever the
                 // native side writes.
-                Byte[] buffer = new Byte[256];
-                Int32 bufferSize = 255;
+                Byte[] buffer = new Byte[MAX_TEXTLENGTH + 1];
+                Int32 bufferSize = MAX_TEXTLENGTH;
                 var returnCode = NativeMethods.OBNOROEventMark_GetTextString(_handle, buffer, bufferSize);
                 GC.KeepAlive(this);
                 

@@ -12,6 +12,7 @@ namespace ZALVENOR
     {
       readonly HandleRef _handle;
       bool _disposed = false;
+      readonly bool _owned = true;
       /// <summary>
       /// Codes passed as message_type to enableMessage and isMessageEnabled. They go to the native
       /// library unchanged, so each value has to match the one it expects.
@@ -39,6 +40,7 @@ namespace ZALVENOR
       internal NavController(IntPtr p)
         {
           _handle = new HandleRef(this, p);
+          _owned = false;
         }
 
         /// <summary>
@@ -59,7 +61,7 @@ namespace ZALVENOR
         /// <summary>
         /// _disposed is set before Destroy so a second Dispose, or a later finalizer run, never
         /// destroys the handle twice. disposing is not consulted, and both paths release the native
-        /// object.
+        /// object when this wrapper owns it.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -67,7 +69,8 @@ namespace ZALVENOR
               return;
 
           _disposed = true;
-          NativeMethods.BVTNavController_Destroy(_handle);
+          if (_owned)
+              NativeMethods.BVTNavController_Destroy(_handle);
         }
 
         public void Initialize(string port, uint BPS, int databits, int parity, int stopbits, int flowcontrol)

@@ -86,7 +86,7 @@ namespace GalveTia.Sonar.SdkWrapper
         #region ISdkImage Members
 
 
-        public uint Bits
+        public IntPtr Bits
         {
             get 
             {
@@ -152,7 +152,7 @@ namespace GalveTia.Sonar.SdkWrapper
             return _Sdk.GetPixelRelativeBearing(row, col);
         }
 
-        public uint GetRow(int row)
+        public IntPtr GetRow(int row)
         {
             return this.ColorImage.GetRow(row);
         }
