@@ -74,6 +74,102 @@ namespace ProViewer4.Tests
         }
 
         [Fact]
+        public void PlayAtSpeedStartsANewControllerAndAFinishedOneTimeRunReplaysFromItsStartPing()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            {
+                controller.IsPlaybackOneTime = true;
+                controller.StartPingNr = 2;
+                controller.StopPingNr = 5;
+                var numbers = new List<int>();
+                var arrived = new AutoResetEvent(false);
+                var ended = new AutoResetEvent(false);
+                controller.PingReceived += (s, e) => { lock (numbers) numbers.Add(e.Ping.PingNumber); arrived.Set(); };
+                controller.PingMarkerReached += (s, e) => ended.Set();
+                controller.PlayAtSpeed(1);
+                Assert.True(ended.WaitOne(5000));
+                Thread.Sleep(200);
+                lock (numbers)
+                {
+                    Assert.Equal(new[] { 2, 3, 4, 5 }, numbers.Take(4));
+                    numbers.Clear();
+                    arrived.Reset();
+                }
+
+                controller.PlayAtSpeed(1);
+                Assert.True(arrived.WaitOne(5000));
+                lock (numbers) Assert.Equal(2, numbers[0]);
+                controller.Stop();
+            }
+        }
+
+        [Fact]
+        public void AFailedPingFetchStopsTheRun()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            {
+                controller.StopPingNr = Recording.PingCount + 2;
+                controller.Start();
+                for (int i = 0; i < 500 && controller.IsRunning; i++)
+                    Thread.Sleep(10);
+                Assert.False(controller.IsRunning);
+            }
+        }
+
+        [Fact]
+        public void GeneratorKeepsASetMapAlgorithmAndRangeDataClonesOutliveTheirSource()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            using (var mapper = _factory.CreateColorMapper())
+            {
+                mapper.Load("Grayscale.cmap");
+                var ping = controller.CurrentHead.GetPing(0);
+                var generator = new ImageGeneratorThreadProxy();
+                generator.SetXYImageSize(400, 300);
+                generator.GetImageXY(ping, mapper);
+                generator.MapAlgorithm = 0;
+                Assert.Equal(0, generator.MapAlgorithm);
+
+                var data = generator.GetRangeData(ping);
+                var ranges = data.GetRanges().ToList();
+                var clone = data.Clone();
+                data.Dispose();
+                Assert.Equal(ranges, clone.GetRanges());
+                Assert.Equal(data.IntensityThreshold, clone.IntensityThreshold);
+                clone.Dispose();
+            }
+        }
+
+        [Fact]
+        public void APingGivesTheNavDataLastSetOnIt()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            {
+                var ping = controller.CurrentHead.GetPing(0);
+                Assert.Equal(50.0, (double)ping.NavDataCopy.Latitude, 6);
+                var nav = _factory.CreateNavData();
+                nav.Latitude = 12.5;
+                ping.SetNavData(nav);
+                Assert.Equal(12.5, (double)ping.NavDataCopy.Latitude, 6);
+            }
+        }
+
+        [Fact]
+        public void ADisposedSonarModelHearsNoMoreOfItsController()
+        {
+            using (var controller = Open("File", _recording.Path, 1))
+            using (var mapper = _factory.CreateColorMapper())
+            {
+                var model = new GalveTia.Sonar.Model.SonarModel(controller, mapper);
+                bool heard = false;
+                model.SonarDisconnected += (s, e) => heard = true;
+                model.Dispose();
+                controller.Stop();
+                Assert.False(heard);
+            }
+        }
+
+        [Fact]
         public void ASwitchedHeadOfARecordingPlaysItsOwnPingsRound()
         {
             using (var controller = Open("File", _recording.Path, 0))

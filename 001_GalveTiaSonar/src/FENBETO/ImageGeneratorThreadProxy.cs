@@ -170,9 +170,11 @@ namespace GalveTia.Sonar.FENBETO
         {
             get
             {
-                // Reads back the generator's value when one exists on this thread, so the getter
-                // can differ between threads.
-                if (_ImageGenerator != null)
+                // Reads back the generator's value when one exists on this thread and holds the
+                // value last set, so the getter can differ between threads and a value set since
+                // is kept until the next image request applies it.
+                if (_ImageGenerator != null && _ThreadMapAlgorithm != null && _ThreadMapAlgorithm.IsValid &&
+                    (int)_ThreadMapAlgorithm == _MapAlgorithm)
                 {
                     _MapAlgorithm = _ImageGenerator.MapAlgorithm;
                 }

@@ -133,6 +133,13 @@ namespace GalveTia.Sonar.FENBETO
 				}
 			}
 
+			// A live link may have no pings on any head yet; the requested head then plays.
+			if (_Head == null && !_sonar.IsFile && requestedHead >= 0 && requestedHead < _heads.Length)
+			{
+				_headIndex = requestedHead;
+				_Head = _heads[_headIndex];
+			}
+
 			// can be null if no head has data
 			if (_Head != null)
 			{
@@ -383,10 +390,7 @@ namespace GalveTia.Sonar.FENBETO
 			_CancelThreadToken = null;
 
 			// execute disconnect event
-			if (_Disconnected != null)
-			{
-				_Disconnected(this, new StopEventArgs(switchingHeads));
-			}
+			_Disconnected?.Invoke(this, new StopEventArgs(switchingHeads));
 		}
 
 		public void Pause()
@@ -404,13 +408,13 @@ namespace GalveTia.Sonar.FENBETO
 		{
 			PingSpeed = Speed;
 
-			if (IsPaused)
+			if (IsPaused || !IsRunning)
 			{
 				// In one-time playback that ended at the stop ping, resuming restarts from the
-				// start ping.
+				// start ping; GetNextPing adds the speed before it fetches.
 				if (IsPlaybackOneTime && _pingIndex >= StopPingNr)
 				{
-					_pingIndex = StartPingNr;
+					_pingIndex = StartPingNr - PingSpeed;
 				}
 
 				IsPaused = false;
@@ -768,11 +772,18 @@ namespace GalveTia.Sonar.FENBETO
 					}
 				}
 			}
-			catch
+			catch (Exception e)
 			{
 				// This catch handles cancellation and any other exception, and it disposes the
 				// captured token source, not the field. StopRun has already set that field to
-				// null.
+				// null; after any other exception it stops the run here, so the master thread
+				// meets this one at the barrier and the controller no longer reports running.
+				if (!(e is OperationCanceledException))
+				{
+					Trace.TraceError("PingThread exception {0}", e);
+					StopRun(false);
+				}
+
 				_CancellationBarrier.SignalAndWait();
 				_CancellationBarrier.RemoveParticipant();
 
@@ -1127,12 +1138,9 @@ namespace GalveTia.Sonar.FENBETO
 			{
 				if (prev_args.Ping != null)
 				{
-					if (_PingSync != null)
-					{
-						// The event reports the previous ping's timestamp with the current one,
-						// because the current ping may be noise.
-						_PingSync(this, new PingSyncEventArgs(prev_args.Ping.TimeStamp, ping.TimeStamp, prev_args.SincePrevious));
-					}
+					// The event reports the previous ping's timestamp with the current one,
+					// because the current ping may be noise.
+					_PingSync?.Invoke(this, new PingSyncEventArgs(prev_args.Ping.TimeStamp, ping.TimeStamp, prev_args.SincePrevious));
 				}
 			}
 
@@ -1145,17 +1153,15 @@ namespace GalveTia.Sonar.FENBETO
 		private void PingExpose(ref int dummy, IPing ping, bool external)
 		{
 			_ = _RunningTimer.Elapsed;
-			if (_PingReceived != null)
-			{
-				_PingReceived(this, new PingEventArgs(ping));
-			}
+			_PingReceived?.Invoke(this, new PingEventArgs(ping));
 		}
 
 		private void NavDataExpose(ref int dummy, IPing ping, bool _)
 		{
-			if (ping.HasNavData && _NavDataReceived != null)
+			var navDataReceived = _NavDataReceived;
+			if (ping.HasNavData && navDataReceived != null)
 			{
-				_NavDataReceived(this, new NavDataEventArgs(ping.PingNumber.ToString(), ping.NavDataCopy));
+				navDataReceived(this, new NavDataEventArgs(ping.PingNumber.ToString(), ping.NavDataCopy));
 			}
 		}
 
@@ -1192,6 +1198,7 @@ namespace GalveTia.Sonar.FENBETO
 		/// </summary>
 		public void StopNonBlocking()
 		{
+			_isStopRequested = true;
 			StopRun(false);
 		}
 
@@ -1203,13 +1210,12 @@ namespace GalveTia.Sonar.FENBETO
 		/// <returns>true iff the thread is stopped</returns>
 		public bool WaitForStopped(int millisecondsTimeout = -1)
 		{
-			// If no stop has been requested, this returns at once without joining, and it returns
-			// true even when the join timed out.
-			if (_isStopRequested)
+			// If no stop has been requested, this returns at once without joining.
+			if (_isStopRequested && _PingThread != null)
 			{
 				if (millisecondsTimeout != -1)
 				{
-					_PingThread.Join(millisecondsTimeout);
+					return _PingThread.Join(millisecondsTimeout);
 				}
 				else
 				{

@@ -179,7 +179,7 @@ namespace GalveTia.Sonar.Mock
             OffsetNorth = data.OffsetNorth;
             PitchAngle = data.PitchAngle;
             PitchRate = data.PitchRate;
-            RollAngle = data.RollRate;
+            RollAngle = data.RollAngle;
             Source = data.Source;
             SpeedOverGround = data.SpeedOverGround;
             TimeStamp = data.TimeStamp;

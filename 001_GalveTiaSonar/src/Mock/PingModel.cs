@@ -70,15 +70,14 @@ namespace GalveTia.Sonar.Mock
             // discarded.
             get
             {
-                DateTime UTC = DateTime.Now;
+                DateTime UTC = DateTime.UtcNow;
                 // Parsing uses the current culture, so day and month order follow the machine
                 // settings. "01-01" reads the same either way.
                 DateTime sourceTime = DateTime.Parse("01-01-1970 0:00");
 
                 double tsec = new double();
                 tsec = UTC.Ticks - sourceTime.Ticks;
-                // Seconds since 1970 measured from local time, not UTC, so the value shifts by the
-                // machine's time zone offset. TimeZoneOffset still reports 0.
+                // Seconds since 1970 UTC, matching a TimeZoneOffset of 0.
                 tsec = tsec / 10000000; // in seconds
 
                 return tsec;

@@ -59,9 +59,8 @@ namespace GalveTia.Sonar.Mock
 
         public IEventMark GetEventMarkCopy(int index)
         {
-            // Returns null even though EventMarkCount reports 1, so callers iterating by count
-            // receive null for index 0.
-            return null;
+            // An empty mark, matching the EventMarkCount of 1.
+            return new EventMarkModel();
         }
 
         public IHead GetHead(int head_num)

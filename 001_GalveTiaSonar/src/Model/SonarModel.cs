@@ -781,8 +781,10 @@ namespace GalveTia.Sonar.Model
 
             _Generator.SetImageFilterFlags(IsImageSmoothFiltered ? ImageFilter.Smooth : ImageFilter.None);
             // Only one of the two image workers produces an image, chosen by UseXyForDisplay. The
-            // other leaves Image null, but both still store a snapshot.
-            if (UseXyForDisplay)
+            // other leaves Image null, but both still store a snapshot. The flag is read once, as
+            // the UI thread may switch it meanwhile.
+            bool useXyForDisplay = UseXyForDisplay;
+            if (useXyForDisplay)
             {
                 properties.Image = _Generator.GetImageXY(ping, _ColorMapper);
             }
@@ -790,9 +792,9 @@ namespace GalveTia.Sonar.Model
             {
                 properties.Image = null;
             }
-            properties.UseForDisplay = UseXyForDisplay;
+            properties.UseForDisplay = useXyForDisplay;
 
-            if (UseXyForDisplay)
+            if (useXyForDisplay)
             {
                 // The origin is a fraction of the image size, e.g. OriginCol 400 in an 800 pixel
                 // wide image gives 0.5. The casts to double keep it from rounding down to 0.
@@ -1000,8 +1002,12 @@ namespace GalveTia.Sonar.Model
                 return;
             }
             // The flag is set before the generator is disposed, so a second call returns without
-            // disposing it again.
+            // disposing it again. The controller's events no longer reach this model.
             _disposed = true;
+            lock (_LockObject)
+            {
+                StopSonarRunListeners();
+            }
             _Generator.Dispose();
         }
         #endregion

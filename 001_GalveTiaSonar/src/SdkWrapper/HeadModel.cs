@@ -86,48 +86,57 @@ namespace GalveTia.Sonar.SdkWrapper
             var head = (HeadModel)sonar.GetHead(_HeadId);
             var sdk = (Head)head;
 
-            // Only settings that were assigned through this wrapper have a backup value. Anything
-            // never set keeps the new head's own default.
-            if(_BackupDynamicPowerManagement.HasValue)
-                sdk.SetDynamicPowerManagement(_BackupDynamicPowerManagement.Value);
-            if(_BackupFluidType.HasValue)
-                sdk.SetFluidType((ZALVENOR.FluidType)_BackupFluidType.Value);
-            if(_BackupGainAdjustment.HasValue)
-                sdk.SetGainAdjustment(_BackupGainAdjustment.Value);
-            if(_BackupHeadName != null)
-                sdk.SetHeadName(_BackupHeadName);
-            if(_BackupMountSide.HasValue)
-                sdk.SetMountSide((ZALVENOR.MountSide)_BackupMountSide.Value);
-            if(_BackupMountType.HasValue)
-                sdk.SetMountType((ZALVENOR.MountType)_BackupMountType.Value);
-            if (_BackupMRUTimeOffset.HasValue)
-                sdk.SetMRUTimeOffset(_BackupMRUTimeOffset.Value);
-            // The elbow offset, manufacturer and model are applied through the new wrapper's
-            // setters. The SDK sets all three together, and each setter reads the other two from
-            // the new head. Applying them one by one therefore keeps whichever values were never
-            // backed up.
-            if(_BackupPanTiltElbowOffset.HasValue)
-                head.PanTiltElbowOffset = _BackupPanTiltElbowOffset.Value;
-            if(_BackupPanTiltManufacturer != null)
-                head.PanTiltManufacturer = _BackupPanTiltManufacturer;
-            if(_BackupPanTiltModel != null)
-                head.PanTiltModel = _BackupPanTiltModel;
-            if(_BackupPingInterval.HasValue)
-                sdk.SetPingInterval(_BackupPingInterval.Value);
-            if(_BackupPoleLandmarkBearing.HasValue)
-                sdk.SetPoleLandmarkBearing(_BackupPoleLandmarkBearing.Value);
-            if(_BackupSoundSpeed.HasValue)
-                sdk.SetSoundSpeed(_BackupSoundSpeed.Value);
-            // The start and stop ranges go straight to the SDK, without the MinStartStopDistance
-            // check that the StartRange and StopRange setters apply.
-            if(_BackupStartRange.HasValue)
-                sdk.SetStartRange(_BackupStartRange.Value);
-            if(_BackupStopRange.HasValue)
-                sdk.SetStopRange(_BackupStopRange.Value);
-            if(_BackupTVGSlope.HasValue)
-                sdk.SetTVGSlope(_BackupTVGSlope.Value);
-            if (_BackupAlternatePingModeEnabled.HasValue)
-                sdk.SetAlternatePingModeEnabled(_BackupAlternatePingModeEnabled.Value);
+            // A setter that throws leaves the new native head unused, so it is released here.
+            try
+            {
+                // Only settings that were assigned through this wrapper have a backup value. Anything
+                // never set keeps the new head's own default.
+                if(_BackupDynamicPowerManagement.HasValue)
+                    sdk.SetDynamicPowerManagement(_BackupDynamicPowerManagement.Value);
+                if(_BackupFluidType.HasValue)
+                    sdk.SetFluidType((ZALVENOR.FluidType)_BackupFluidType.Value);
+                if(_BackupGainAdjustment.HasValue)
+                    sdk.SetGainAdjustment(_BackupGainAdjustment.Value);
+                if(_BackupHeadName != null)
+                    sdk.SetHeadName(_BackupHeadName);
+                if(_BackupMountSide.HasValue)
+                    sdk.SetMountSide((ZALVENOR.MountSide)_BackupMountSide.Value);
+                if(_BackupMountType.HasValue)
+                    sdk.SetMountType((ZALVENOR.MountType)_BackupMountType.Value);
+                if (_BackupMRUTimeOffset.HasValue)
+                    sdk.SetMRUTimeOffset(_BackupMRUTimeOffset.Value);
+                // The elbow offset, manufacturer and model are applied through the new wrapper's
+                // setters. The SDK sets all three together, and each setter reads the other two from
+                // the new head. Applying them one by one therefore keeps whichever values were never
+                // backed up.
+                if(_BackupPanTiltElbowOffset.HasValue)
+                    head.PanTiltElbowOffset = _BackupPanTiltElbowOffset.Value;
+                if(_BackupPanTiltManufacturer != null)
+                    head.PanTiltManufacturer = _BackupPanTiltManufacturer;
+                if(_BackupPanTiltModel != null)
+                    head.PanTiltModel = _BackupPanTiltModel;
+                if(_BackupPingInterval.HasValue)
+                    sdk.SetPingInterval(_BackupPingInterval.Value);
+                if(_BackupPoleLandmarkBearing.HasValue)
+                    sdk.SetPoleLandmarkBearing(_BackupPoleLandmarkBearing.Value);
+                if(_BackupSoundSpeed.HasValue)
+                    sdk.SetSoundSpeed(_BackupSoundSpeed.Value);
+                // The start and stop ranges go straight to the SDK, without the MinStartStopDistance
+                // check that the StartRange and StopRange setters apply.
+                if(_BackupStartRange.HasValue)
+                    sdk.SetStartRange(_BackupStartRange.Value);
+                if(_BackupStopRange.HasValue)
+                    sdk.SetStopRange(_BackupStopRange.Value);
+                if(_BackupTVGSlope.HasValue)
+                    sdk.SetTVGSlope(_BackupTVGSlope.Value);
+                if (_BackupAlternatePingModeEnabled.HasValue)
+                    sdk.SetAlternatePingModeEnabled(_BackupAlternatePingModeEnabled.Value);
+            }
+            catch
+            {
+                sdk.Dispose();
+                throw;
+            }
 
             // The write lock waits until every reader has left. No getter, setter or ping call can
             // then be using the old head while it is disposed and replaced.

@@ -209,6 +209,10 @@ namespace GalveTia.Sonar.SdkWrapper
         public void Dispose()
         {
             _Sdk.Dispose();
+            if (_ColorImage != null)
+            {
+                _ColorImage.Dispose();
+            }
             if (_ColorMapper != null)
             {
                 _ColorMapper.Dispose();

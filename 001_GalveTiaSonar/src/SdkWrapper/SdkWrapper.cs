@@ -384,7 +384,11 @@ namespace GalveTia.Sonar.SdkWrapper
       // implementation is ignored without an error.
       NavDataModel sdk = data as NavDataModel;
       if (sdk != null)
+      {
         _Sdk.SetNavData(sdk);
+        // The next NavDataCopy fetches the new data instead of the cached copy.
+        _NavData = null;
+      }
     }
 
     /// <summary>
@@ -442,6 +446,9 @@ namespace GalveTia.Sonar.SdkWrapper
 
     /// <summary>A cached list of bearingintensities</summary>
     private List<float> _Intensities;
+
+    /// <summary>Set once a clone shares the profile; the profile's finalizer then releases it</summary>
+    private bool _Shared;
 
     #endregion
 
@@ -545,9 +552,11 @@ namespace GalveTia.Sonar.SdkWrapper
     /// <returns>The range data.</returns>
     public Interfaces.IRangeData Clone()
     {
-      // The clone wraps the same underlying profile. Only cached lists that already exist are
-      // copied; any list not yet built is rebuilt from that profile when first requested.
+      // The clone wraps the same underlying profile, which neither then releases on Dispose. Only
+      // cached lists that already exist are copied; any list not yet built is rebuilt from that
+      // profile when first requested.
       RangeDataModel clone = new RangeDataModel(_Sdk);
+      _Shared = clone._Shared = true;
       if (_Ranges != null) clone._Ranges = new List<float>(_Ranges);
       if (_Bearings != null) clone._Bearings = new List<float>(_Bearings);
       return clone;
@@ -558,7 +567,7 @@ namespace GalveTia.Sonar.SdkWrapper
     #region IDisposable
 
     /// <summary>Releasee unmanaged resource</summary>
-    public void Dispose() { _Sdk.Dispose(); }
+    public void Dispose() { if (!_Shared) _Sdk.Dispose(); }
 
     #endregion
   }

@@ -56,6 +56,7 @@ namespace GalveTia.Sonar.SdkWrapper
             if (src_model != null)
             {
                 lock (_SdkLock)
+                lock (src_model._SdkLock)
                 {
                     _Sdk.CreateFile(file_name, src_model._Sdk, create_params);
                 }
@@ -318,7 +319,7 @@ namespace GalveTia.Sonar.SdkWrapper
 
         public void Dispose()
         {
-            _Sdk.Dispose();
+            lock (_SdkLock) { _Sdk.Dispose(); }
         }
     }
 }

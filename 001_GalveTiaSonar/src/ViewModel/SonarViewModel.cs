@@ -64,6 +64,13 @@ namespace GalveTia.Sonar.ViewModel
 			// those of the unit that was removed.
 			SonarController = null;
 			NetworkSettings = NetworkSettingsModel.NetworkSettings;
+			RaisePropertyChanged(() => NetworkSettings);
+			RaisePropertyChanged(() => IpAddress);
+			RaisePropertyChanged(() => IPMulticastAddress);
+			RaisePropertyChanged(() => DHCPServerEnabled);
+			RaisePropertyChanged(() => UseStaticIP);
+			RaisePropertyChanged(() => SubnetMask);
+			RaisePropertyChanged(() => Gateway);
 
 			OnSonarDisconnected();
 		}
@@ -344,12 +351,14 @@ namespace GalveTia.Sonar.ViewModel
 
 		protected virtual void Dispose(Boolean disposing)
 		{
-			// A second Dispose does nothing. Nothing is released here, and the model event
-			// subscriptions stay in place.
+			// A second Dispose does nothing. The model event subscriptions are removed.
 			if (_disposed)
 				return;
 
 			_disposed = true;
+			_Model.SonarChanged -= Model_SonarChanged;
+			_Model.SonarConnected -= Model_SonarConnected;
+			_Model.SonarDisconnected -= Model_SonarDisconnected;
 		}
 
 		#endregion

@@ -64,13 +64,14 @@ namespace GalveTia.Sonar.ViewModel
 
         /// <summary>
         /// Timer callback, run on a thread-pool thread rather than the UI thread. The flag is
-        /// cleared after the redraw, so one forced redraw uses up every force request made since
-        /// the previous one.
+        /// cleared before the redraw, so one forced redraw uses up every force request made since
+        /// the previous one, and a request made during the redraw waits for the next.
         /// </summary>
         private void OnRefreshImageChanged(object dummy)
         {
-            _Model.RedrawImage(_ForceNewPing);
+            bool forceNewPing = _ForceNewPing;
             _ForceNewPing = false;
+            _Model.RedrawImage(forceNewPing);
         }
         
         public virtual void InitInstance()
@@ -849,7 +850,7 @@ namespace GalveTia.Sonar.ViewModel
         public ICommand RefreshImage { get; protected set; }
         protected void RefreshImageExecute(bool getNewPing = false)
         {
-            // The force flag is only ever raised here and cleared after a redraw. A plain refresh
+            // The force flag is only ever raised here and cleared by the redraw that uses it. A plain refresh
             // arriving inside the delay window therefore does not cancel a pending request for a
             // new ping.
             if (getNewPing)
@@ -870,12 +871,25 @@ namespace GalveTia.Sonar.ViewModel
         bool _disposed;
         protected virtual void Dispose(bool disposing)
         {
-            // Repeat calls do nothing. Only the redraw timer is released; the subscriptions made
-            // in the constructor stay in place. A timer callback already running can still finish
+            // Repeat calls do nothing. The subscriptions made in the constructor are removed and
+            // the redraw timer is released. A timer callback already running can still finish
             // after Dispose returns.
             if (_disposed)
                 return;
             _disposed = true;
+            lock (_LockObject)
+            {
+                _Model.SonarChanged -= Model_SonarChanged;
+                _Model.SonarConnected -= Model_SonarConnected;
+                _Model.SonarDisconnected -= Model_SonarDisconnected;
+                _SonarViewModel.PropertyChanged -= SonarViewModel_PropertyChanged;
+                _Model.PropertyChanged -= Model_PropertyChanged;
+                _Model.PingSync -= Model_TimingReceived;
+                _Model.NavDataReceived -= Model_NavDataReceived;
+                _Model.ImageDataReceived -= Model_ImageDataReceived;
+                _Model.RangeDataReceived -= Model_RangeDataReceived;
+                _Model.PingReceived -= Model_PingReceived;
+            }
             _RefreshImageTimer.Dispose();
         }
 
