@@ -73,10 +73,13 @@ namespace ProViewer4.Tests
                 files = recorder.Stop();
                 controller.Stop();
                 Assert.True(saved.Wait(5000));
+                recorder.PutEventMark("late-key", "late-text");
+                Assert.Throws<InvalidOperationException>(() => recorder.Start());
             }
             try
             {
                 Assert.True(files.Length >= 2, "no split: " + string.Join(", ", files));
+                Assert.All(files, f => Assert.Equal(Path.GetDirectoryName(target), Path.GetDirectoryName(f)));
                 Assert.DoesNotContain(files, IsOpen);
                 Assert.True(Contains(files[0], "mark-key") && Contains(files[0], "mark-text"));
                 Assert.True(Contains(files[0], "NAV "));
@@ -92,6 +95,80 @@ namespace ProViewer4.Tests
             {
                 foreach (var f in files) File.Delete(f);
             }
+        }
+
+        [Fact]
+        public void FileManagerWritesQueuedPingsInOrderAndClosesAnUnusedFile()
+        {
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".son");
+            var source = OpenFile(_recording.Path);
+            var head = source.GetHead(1);
+            using (var recorder = new FileManager(target, source, _factory))
+            {
+                var saved = new ManualResetEventSlim();
+                recorder.DoneSaving += (s, e) => saved.Set();
+                for (int n = 0; n < 5; n++)
+                    recorder.OnNewPing(this, new PingEventArgs(head.GetPing(n)));
+                recorder.Start();
+                Thread.Sleep(300);
+                recorder.Stop();
+                Assert.True(saved.Wait(5000));
+            }
+            var written = OpenFile(target).GetHead(1);
+            Assert.Equal(Enumerable.Range(0, 5).Select(n => head.GetPing(n).TimeStamp), Enumerable.Range(0, written.PingCount).Select(n => written.GetPing(n).TimeStamp));
+            File.Delete(target);
+
+            string unused = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".son");
+            new FileManager(unused, source, _factory).Dispose();
+            Assert.False(IsOpen(unused));
+            File.Delete(unused);
+        }
+
+        [Fact]
+        public void FileManagerKeepsRecordingWhenASplitFileCannotBeMade()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            var source = OpenFile(_recording.Path);
+            var head = source.GetHead(1);
+            using (var recorder = new FileManager(Path.Combine(folder, "run.son"), source, _factory) { MaxFileSizeMb = 0 })
+            {
+                var saved = new ManualResetEventSlim();
+                string[] savedFiles = null;
+                recorder.DoneSaving += (s, e) => { savedFiles = e.SavedFiles; saved.Set(); };
+                recorder.Start();
+                Directory.Delete(folder, true);
+                for (int n = 0; n < 3; n++)
+                    recorder.OnNewPing(this, new PingEventArgs(head.GetPing(n)));
+                Thread.Sleep(300);
+                recorder.Stop();
+                Assert.True(saved.Wait(5000));
+                Assert.Equal(new[] { Path.Combine(folder, "run.son") }, savedFiles);
+            }
+        }
+
+        [Fact]
+        public void NavigationManagerStopsRunningWhenAPortCannotBeOpened()
+        {
+            var parameters = new NavControllerParams();
+            parameters.Init("/nonexistent/port", 4800, DataBitsOptions.DataBits8, ParityOptions.PARITY_NONE, StopBitsOptions.STOP_1, FlowCtrlOptions.FlowNone);
+            var manager = new NavigationManager(_factory);
+            manager.addController(parameters, "gps");
+            var stopped = new ManualResetEventSlim();
+            manager.StatusChanged += (s, e) => { if (!manager.Running) stopped.Set(); };
+            manager.Start();
+            Assert.True(stopped.Wait(5000));
+        }
+
+        [Fact]
+        public void NavigationManagerNamesEachPortlessControllerApart()
+        {
+            var manager = new NavigationManager(_factory);
+            manager.addController(new NavControllerParams());
+            manager.addController(new NavControllerParams());
+            Assert.True(manager.removeController("1"));
+            manager.addController(new NavControllerParams());
+            Assert.Equal(2, manager.WorkerCount);
         }
 
         [Fact]

@@ -39,35 +39,36 @@ namespace FENBETO
 
         public SonarInfo[] FindSonar()
         {
-            SonarDiscoveryAgent sda = new SonarDiscoveryAgent();
-
-            sda.Start();
-
-            Thread.Sleep(Timeout*1000);
-            
-            // Stopping before reading SonarCount keeps the count and indices fixed while the loop
-            // reads them.
-            sda.Stop();
-
-            int sonarCnt = sda.SonarCount;
-
-            List<SonarInfo> si = new List<SonarInfo>();
-            for (int i = 0; i < sonarCnt; i++)
+            // The agent is disposed even when a unit found cannot be opened or read.
+            using (SonarDiscoveryAgent sda = new SonarDiscoveryAgent())
             {
-                string ipaddr = sda.GetSonarInfo(i);
-                // Each unit is opened over the network only to read its model, firmware, name and
-                // heads. It is disposed before the next one is opened.
-                using (Sonar s = new Sonar())
-                {
-                    s.Open("NET", ipaddr);
-                    HeadInfo[] hi = FillHeadInfo(s);
-                    SonarInfo sonarInfo = new SonarInfo(ipaddr, s.SonarModelName, hi, s.FirmwareRevision, s.SonarName);
-                    si.Add(sonarInfo);
-                }
-            }
-            sda.Dispose();
+                sda.Start();
 
-            return si.ToArray();
+                Thread.Sleep(Timeout*1000);
+            
+                // Stopping before reading SonarCount keeps the count and indices fixed while the loop
+                // reads them.
+                sda.Stop();
+
+                int sonarCnt = sda.SonarCount;
+
+                List<SonarInfo> si = new List<SonarInfo>();
+                for (int i = 0; i < sonarCnt; i++)
+                {
+                    string ipaddr = sda.GetSonarInfo(i);
+                    // Each unit is opened over the network only to read its model, firmware, name and
+                    // heads. It is disposed before the next one is opened.
+                    using (Sonar s = new Sonar())
+                    {
+                        s.Open("NET", ipaddr);
+                        HeadInfo[] hi = FillHeadInfo(s);
+                        SonarInfo sonarInfo = new SonarInfo(ipaddr, s.SonarModelName, hi, s.FirmwareRevision, s.SonarName);
+                        si.Add(sonarInfo);
+                    }
+                }
+
+                return si.ToArray();
+            }
         }
 
     }

@@ -2,6 +2,8 @@ using System;
 using System.Threading;
 using System.IO;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Linq;
 using GalveTia.Sonar.Interfaces;
 
@@ -32,7 +34,7 @@ namespace GalveTia.FENBETO
         private readonly IModelFactory _SonarFactory;
         private Dictionary<int, IHead> _fileHeads;
         private readonly INavData _navData;
-        private Stack<IPing> _pingsToPut;
+        private ConcurrentQueue<IPing> _pingsToPut;
 
         readonly private object _fileSonarLock = new object();
         #endregion
@@ -107,7 +109,7 @@ namespace GalveTia.FENBETO
                     {
                         // FileSize divided by 1000, so the result is in MB only if FileSize is in
                         // kB; MaxFileSizeMb is compared against this value.
-                        return _fileSonar.FileSize / 1000.0;
+                        return sonar.FileSize / 1000.0;
                     }
                     catch( ObjectDisposedException )
                     {
@@ -133,7 +135,7 @@ namespace GalveTia.FENBETO
         /// <summary>
         /// Name of the file currently being recorded to
         /// </summary>
-        public string CurrentFileName { get { return _filenamesSavedTo[_filenamesSavedTo.Count - 1]; } }
+        public string CurrentFileName { get { lock (_filenamesSavedTo) { return _filenamesSavedTo[_filenamesSavedTo.Count - 1]; } } }
 
         /// <summary>
         /// How long to go before considering Nav stale
@@ -196,9 +198,9 @@ namespace GalveTia.FENBETO
 
             //set the defaults 
             NavStaleTimeout = 5.0;
-            // The stack hands out pings newest first, so pings that pile up between wakeups are
-            // written in reverse arrival order.
-            _pingsToPut = new Stack<IPing>(16);
+            // The queue hands out pings in arrival order, and the sonar thread may add while the
+            // worker takes.
+            _pingsToPut = new ConcurrentQueue<IPing>();
             _newDataTriggerEvent = new ManualResetEvent(false);
             _stoppedSignalEvent = new ManualResetEvent(false);
             _isCancellationRequested = false;
@@ -219,7 +221,11 @@ namespace GalveTia.FENBETO
             // is being swapped out.
             lock( _fileSonarLock )
             {
-                _fileHeads[p.Head.HeadID].PutPing(p);
+                // Nothing is written once the recording has stopped and its file is closed.
+                if( _fileSonar != null )
+                {
+                    _fileHeads[p.Head.HeadID].PutPing(p);
+                }
             }
         }
 
@@ -233,7 +239,10 @@ namespace GalveTia.FENBETO
                 // DateTime.Now.ToUniversalTime().ToString() gives a culture-formatted text stamp,
                 // not a machine-parsed one.
                 nav.UserNavString = DateTime.Now.ToUniversalTime().ToString();
-                _fileSonar.PutNavData(nav);
+                if( _fileSonar != null )
+                {
+                    _fileSonar.PutNavData(nav);
+                }
             }
         }
 
@@ -244,7 +253,10 @@ namespace GalveTia.FENBETO
         {
             lock( _fileSonarLock )
             {
-                _fileSonar.PutEventMark(key, text);
+                if( _fileSonar != null )
+                {
+                    _fileSonar.PutEventMark(key, text);
+                }
             }
         }
 
@@ -254,6 +266,11 @@ namespace GalveTia.FENBETO
         /// </summary>
         public void Start()
         {
+            // A stopped recording has closed its file, so it cannot record again.
+            if( _fileSonar == null )
+            {
+                throw new InvalidOperationException( "The recording has stopped and its file is closed" );
+            }
             _workerThread = new Thread(Run);
             _workerThread.IsBackground = true;
             _workerThread.Name = "FileManager Thread";
@@ -269,15 +286,18 @@ namespace GalveTia.FENBETO
         /// </summary>
         public string[] Stop()
         {
-            // The thread only checks this flag between batches, so pings still on the stack are
+            // The thread only checks this flag between batches, so pings still in the queue are
             // dropped. Set then wakes the wait so the loop can see the flag.
             _isCancellationRequested = true;
             _newDataTriggerEvent.Set();
             // Copied at call time, before the worker may split again or finish, so a later split
             // is missing from this array. DoneSaving carries the final list.
-            string[] ret = new string[_filenamesSavedTo.Count];
-            _filenamesSavedTo.CopyTo(ret);
-            return ret;
+            lock( _filenamesSavedTo )
+            {
+                string[] ret = new string[_filenamesSavedTo.Count];
+                _filenamesSavedTo.CopyTo(ret);
+                return ret;
+            }
         }
         
         #region Private Functions
@@ -287,8 +307,11 @@ namespace GalveTia.FENBETO
         /// </summary>
         private void Run()
         {
-            _filenamesSavedTo.Clear();
-            _filenamesSavedTo.Add(FileName);
+            lock( _filenamesSavedTo )
+            {
+                _filenamesSavedTo.Clear();
+                _filenamesSavedTo.Add(FileName);
+            }
             while( !_isCancellationRequested )
             {
                 IPing p;
@@ -299,9 +322,8 @@ namespace GalveTia.FENBETO
                 _newDataTriggerEvent.Reset();
 
 
-                while( _pingsToPut.Count > 0 )
+                while( _pingsToPut.TryDequeue( out p ) )
                 {
-                    p = _pingsToPut.Pop();
                     // Cloned so that attaching nav data does not change the ping object held by
                     // the sender.
                     p = p.Clone();
@@ -335,12 +357,12 @@ namespace GalveTia.FENBETO
                         // A file "D:\x\run.son" with one name saved gives "D:\x\run_1.son". If
                         // that can't be created, it tries "run_1_1.son", then "run_1_2.son", and
                         // so on.
-                        string p1 = Path.GetDirectoryName(FileName) + "\\" + Path.GetFileNameWithoutExtension(FileName);
+                        string p1 = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName));
                         string ext = Path.GetExtension(FileName);    
+                        bool complete = false;
                         lock( _fileSonarLock )
                         {
                             ISonar nexFile = _SonarFactory.CreateSonar();
-                            bool complete = false;
                             int num = 0;
                             do
                             {
@@ -350,37 +372,57 @@ namespace GalveTia.FENBETO
                                     next += "_" + num;
                                 }
                                 next += ext;
-                                // Any failure, for example a file that already exists, just moves
-                                // to the next suffix. A failure that never clears would loop
-                                // forever.
+                                // A file that already exists moves to the next suffix. Any other
+                                // failure lasts, so recording goes on in the current file.
                                 try
                                 {
                                     nexFile.CreateFile( next, _fileSonar, "" );
                                     complete = true;
                                 }
-                                catch
+                                catch( Exception e )
                                 {
+                                    if( !File.Exists( next ) )
+                                    {
+                                        Trace.TraceError( "FileManager: cannot create {0}: {1}", next, e.Message );
+                                        break;
+                                    }
                                     num++;
                                 }
                             } while (!complete);
-                            // Heads are built before both fields are replaced, so readers under
-                            // the lock never see a new sonar with old heads.
-                            Dictionary<int, IHead> nexHeads = CreateHeads(nexFile);
-                            Close( _fileSonar, _fileHeads );
-                            _fileSonar = nexFile;
-                            _fileHeads = nexHeads;
+                            if( complete )
+                            {
+                                // Heads are built before both fields are replaced, so readers
+                                // under the lock never see a new sonar with old heads.
+                                Dictionary<int, IHead> nexHeads = CreateHeads(nexFile);
+                                Close( _fileSonar, _fileHeads );
+                                _fileSonar = nexFile;
+                                _fileHeads = nexHeads;
+                            }
+                            else
+                            {
+                                nexFile.Dispose();
+                            }
                         }
-                        _filenamesSavedTo.Add(next);
-                        // Raised on the thread pool so that listeners cannot stall recording. next
-                        // is captured per split.
-                        ThreadPool.QueueUserWorkItem( x => { var fs = FileSplit; if(fs != null) { fs( this, new SonSaveEventArgs( next ) ); }});
+                        if( complete )
+                        {
+                            lock( _filenamesSavedTo )
+                            {
+                                _filenamesSavedTo.Add(next);
+                            }
+                            // Raised on the thread pool so that listeners cannot stall recording.
+                            // next is captured per split.
+                            ThreadPool.QueueUserWorkItem( x => { var fs = FileSplit; if(fs != null) { fs( this, new SonSaveEventArgs( next ) ); }});
+                        }
                     }
                 }
             }
 
             // The earlier parts were closed at their splits; the current one is closed here.
-            Close( _fileSonar, _fileHeads );
-            _fileSonar = null;
+            lock( _fileSonarLock )
+            {
+                Close( _fileSonar, _fileHeads );
+                _fileSonar = null;
+            }
             _isCancellationRequested = false;
             // Raised on the worker thread, before the stopped signal is set.
             DoneSaving(this, new SonSaveEventArgs(_filenamesSavedTo));
@@ -394,9 +436,8 @@ namespace GalveTia.FENBETO
         /// </summary>
         public void OnNewPing( object sender, PingEventArgs e )
         {
-            // Called from the sonar thread while the worker pops. Stack<T> is not thread-safe, so
-            // the two are not synchronized.
-            _pingsToPut.Push( e.Ping );
+            // Called from the sonar thread while the worker takes from the same queue.
+            _pingsToPut.Enqueue( e.Ping );
             _newDataTriggerEvent.Set();
         }
 
@@ -432,6 +473,20 @@ namespace GalveTia.FENBETO
         /// </summary>
         public void Dispose()
         {
+            // A running worker is stopped and waited for; a file never recorded to is closed.
+            if( _workerThread != null )
+            {
+                Stop();
+                _workerThread.Join();
+            }
+            else
+            {
+                lock( _fileSonarLock )
+                {
+                    Close( _fileSonar, _fileHeads );
+                    _fileSonar = null;
+                }
+            }
             _stoppedSignalEvent.Dispose();
             _newDataTriggerEvent.Dispose();
         }

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 
 namespace GalveTia.FENBETO
 {
@@ -75,19 +76,19 @@ namespace GalveTia.FENBETO
         void OnWorkerCompleted( object sender, EventArgs e )
         {
             NavMonitor sndr = sender as NavMonitor;
-            // An errored monitor throws from this handler, which runs on a thread-pool callback.
+            // An errored monitor is reported, and counts as stopped, since this handler runs on a
+            // thread-pool callback.
             if( sndr.State == NavControllerState.ErrorState )
             {
-                throw new Exception( string.Format( "NavMonitor {0} threw an exception", sndr.ID ) );
+                Trace.TraceError( "NavMonitor {0} threw an exception", sndr.ID );
             }
-            // Not interlocked, so stop notifications from several workers arriving at once may
-            // race on this count.
-            numRunning--;
-            if(numRunning < 0)
+            // Interlocked, as stop notifications from several workers may arrive at once.
+            int running = Interlocked.Decrement( ref numRunning );
+            if(running < 0)
             {
                 throw new Exception( "Negative workers running" );
             }
-            if(numRunning == 0)
+            if(running == 0)
             {
                 Running = false;
                 StatusChanged( this, new EventArgs() );
@@ -107,7 +108,13 @@ namespace GalveTia.FENBETO
                 }
                 else
                 {
-                    name = (Workers.Count + 1).ToString();
+                    // The first free number from the count plus one, as a removed controller may
+                    // leave a higher number in use.
+                    int number = Workers.Count;
+                    do
+                    {
+                        name = (++number).ToString();
+                    } while( Workers.ContainsKey( name ) );
                 }
             }
 
@@ -132,6 +139,7 @@ namespace GalveTia.FENBETO
             }
             Workers.Remove( value.ID );
             Data.Remove( value.ID );
+            value.Dispose();
             return true;
 
         }
@@ -142,16 +150,16 @@ namespace GalveTia.FENBETO
             {
                 throw new InvalidOperationException( "Can't Start without any workers" );
             }
-            // numRunning goes up for every worker, including ones whose Run returns at once
-            // because their params are not initialized. Those never raise WorkerStopped, so
-            // Running can stay true.
+            // numRunning goes up for every worker before it starts, including ones whose Run
+            // returns at once because their params are not initialized or their port fails;
+            // those raise WorkerStopped at once, so Running is set first.
+            Running = true;
+            Interlocked.Add( ref numRunning, Workers.Count );
             foreach(KeyValuePair<string,NavMonitor> routine in Workers)
             {
                 routine.Value.Start();
-                numRunning++;
                 
             }
-            Running = true;
             StatusChanged(this, new EventArgs());
 
         }
@@ -197,7 +205,10 @@ namespace GalveTia.FENBETO
                 Application.Current.Dispatcher.BeginInvoke( new Action( () => { _StopNavPending = false; } ), null );
             }   );
             task.Start();
-            
+            if( waitForStop )
+            {
+                task.Wait();
+            }
         }
     }
 
@@ -353,10 +364,11 @@ namespace GalveTia.FENBETO
 
         private void Run()
         {
-            // Uninitialized params return without touching State or raising WorkerStopped.
+            // Uninitialized params return without touching State, and raise WorkerStopped.
             if(!m_params.Initialized)
             {
                 m_stopped.Set();
+                ThreadPool.QueueUserWorkItem( unused_state => WorkerStopped( this, new EventArgs() ) );
                 return;
             }
             m_controller = _factory.CreateNavigationController();
@@ -378,6 +390,7 @@ namespace GalveTia.FENBETO
             {
                 State = NavControllerState.ErrorState;
                 m_stopped.Set();
+                ThreadPool.QueueUserWorkItem( unused_state => WorkerStopped( this, new EventArgs() ) );
                 return;
             }
 

@@ -450,7 +450,7 @@ namespace GalveTia.FENBETO
         public bool WaitForClosingDone(int millisecondsTimeout = -1)
         {
             // Without a pending stop request this does not wait; it returns whether the state has
-            // left Connected.
+            // left Connected or the worker has finished.
             if (m_RequestStop)
             {
                 if (millisecondsTimeout != -1)
@@ -461,7 +461,7 @@ namespace GalveTia.FENBETO
                     return true;
                 }
             }
-            else { return State != PanTiltState.Connected; }
+            else { return State != PanTiltState.Connected || m_finished.WaitOne(0); }
         }
 
         /// <summary>
@@ -540,6 +540,10 @@ namespace GalveTia.FENBETO
                 // a disconnect does nothing.
                 if (!IsConnected)
                     return;
+
+                // The direction as asked, before any inversion.
+                if (axis == Axis.Pan)
+                    PanDirection = dir;
 
                 // Inversion swaps the direction for both axes, including tilt up and down.
                 if (IsInverted)
@@ -645,9 +649,10 @@ namespace GalveTia.FENBETO
                     _device.Stop(Axis.Tilt);
                 }
 
-                // Inverse of the tilt reading: a request of 20 becomes raw 160 normally.
+                // Inverse of the tilt reading: a request of 20 becomes raw 160 normally. The raw
+                // angle is kept within the tilt limits.
                 float part1 = -deg * invertedModifier;
-                float destAngle = part1 + ROS_COORDINATE_OFFSET;
+                float destAngle = Math.Max(TILT_MIN, Math.Min(TILT_MAX, part1 + ROS_COORDINATE_OFFSET));
 
                 // We must have the lock to call this function
                 lock (_DeviceLock)
@@ -685,10 +690,18 @@ namespace GalveTia.FENBETO
                 // Async-flagged commands wait in the queue while the device is still running a
                 // previous async command; the command stays at the head and is tried again next
                 // pass.
-                if (!is_async || !_device.IsAsyncCommandInProgress())
+                if (!is_async || !AsyncCommandInProgress())
                 {
-                    // Since its OK to do the AsyncCommand now, do the peeked job from the caller thread
-                    peek_command();
+                    // Since its OK to do the AsyncCommand now, do the peeked job from the caller thread.
+                    // A failing device call is reported, as this background thread cannot throw.
+                    try
+                    {
+                        peek_command();
+                    }
+                    catch (Exception e)
+                    {
+                        ErrorOccurred(this, new ExceptionEventArgs(e));
+                    }
                     // Finally pop the command from the queue since that job is now claimed 
                     // by this thread
                     Action result;
@@ -700,6 +713,14 @@ namespace GalveTia.FENBETO
                         throw new InvalidOperationException("Another location must have dequeued from this PanTilt command queue");
                     }
                 }
+            }
+        }
+
+        private bool AsyncCommandInProgress()
+        {
+            lock (_DeviceLock)
+            {
+                return _device.IsAsyncCommandInProgress();
             }
         }
 
@@ -731,7 +752,7 @@ namespace GalveTia.FENBETO
                 _frameTimer.Restart();
                 // DoneMoving fires only on the pass after the device has no async command in
                 // progress, and once for both axes when they finish together.
-                if (_supportsClosedLoopControl && !_device.IsAsyncCommandInProgress())
+                if (_supportsClosedLoopControl && !AsyncCommandInProgress())
                 {
                     bool changed = false;
                     if (pan_movingtolocation)
