@@ -629,10 +629,10 @@ namespace ProViewer4
             var startPing = _applicationViewModel.MainModel.Sonar.Head.GetPing( start );
             var stopPing = _applicationViewModel.MainModel.Sonar.Head.GetPing( stop );
             // Frame rate is pings per unit of TimeStamp between the two range ends, truncated to
-            // int. For example, pings 100 to 400 whose timestamps differ by 20 give (400 - 100) /
-            // 20 = 15. Equal timestamps would divide by zero, so 100 is used instead.
+            // int and at least 1. For example, pings 100 to 400 whose timestamps differ by 20 give
+            // (400 - 100) / 20 = 15. Equal timestamps would divide by zero, so 100 is used instead.
             var fps = ( stopPing.TimeStamp != startPing.TimeStamp ) 
-                ? (int)( (stop - start) / (stopPing.TimeStamp - startPing.TimeStamp))
+                ? Math.Max( 1, (int)( (stop - start) / (stopPing.TimeStamp - startPing.TimeStamp)) )
                 : 100;
 
             // The frame-source should match the size of the PingImageControl by default.
@@ -836,9 +836,9 @@ namespace ProViewer4
 
             using ( var stm = new FileStream( filename, FileMode.Create ) )
             {
-                var png = new PngBitmapEncoder( );
-                png.Frames.Add( BitmapFrame.Create( rtb ) );
-                png.Save( stm );
+                var jpg = new JpegBitmapEncoder( );
+                jpg.Frames.Add( BitmapFrame.Create( rtb ) );
+                jpg.Save( stm );
             }
         }
 

@@ -74,6 +74,7 @@ namespace ProViewer4
                 enc.Frames.Add(BitmapFrame.Create(Image));
                 MemoryStream memStream = new MemoryStream();
                 enc.Save(memStream);
+                memStream.Position = 0;
 
                 Frame = (Bitmap)System.Drawing.Image.FromStream(memStream);
 			}

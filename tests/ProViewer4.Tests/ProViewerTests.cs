@@ -35,6 +35,17 @@ namespace ProViewer4.Tests
             Assert.Null(none.SonarFilePath);
         }
 
+        [Fact]
+        public void AnExceptionReportTakesAnUnthrownExceptionAndBracesInItsContext()
+        {
+            var never = new InvalidOperationException("never thrown");
+            var report = new ProViewerExceptionViewModel { CurrentException = never, Description = never.Message, UnhandledExceptionContext = "task {0} faulted" };
+            report.SetException(never, false, "{0}");
+            Assert.Contains("task {0} faulted", report.ExtraInformation);
+            Assert.Contains("never thrown", report.Description);
+            Assert.Contains("StackTraceHashCode=" + string.Empty.GetHashCode(), report.Description);
+        }
+
         private static T First<T>(Action<EventHandler<T>> subscribe, Action start = null)
         {
             T item = default(T);

@@ -221,8 +221,8 @@ namespace ProViewer4.Controls
 
     private void ReadClicked( object sender, RoutedEventArgs e )
     {
-      // The address and offset must each fit in a ushort (0 to 65535). In the hex path, a bare
-      // "0x" or digits above 0xFFFF make the click do nothing.
+      // The address and offset must each fit in a ushort (0 to 65535). A bare "0x", or digits
+      // that do not parse or lie above that, make the click do nothing.
       ushort FPGA_Addr;
       string data = this.FPGA_Addr.Text;
       if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) == true )
@@ -242,6 +242,10 @@ namespace ProViewer4.Controls
       {
         e.Handled = ushort.TryParse( data, NumberStyles.Integer,
           CultureInfo.CurrentCulture, out FPGA_Addr ) == false;
+        if ( e.Handled )
+        {
+          return;
+        }
       }
 
       ushort FPGA_Off;
@@ -263,6 +267,10 @@ namespace ProViewer4.Controls
       {
         e.Handled = ushort.TryParse( data, NumberStyles.Integer,
           CultureInfo.CurrentCulture, out FPGA_Off ) == false;
+        if ( e.Handled )
+        {
+          return;
+        }
       }
 
       // The sum is cast back to ushort and wraps without error. For example, address 0xFFF0 plus
@@ -313,6 +321,10 @@ namespace ProViewer4.Controls
       {
         e.Handled = ushort.TryParse( data, NumberStyles.Integer,
           CultureInfo.CurrentCulture, out FPGA_Addr ) == false;
+        if ( e.Handled )
+        {
+          return;
+        }
       }
 
       ushort FPGA_Off;
@@ -334,6 +346,10 @@ namespace ProViewer4.Controls
       {
         e.Handled = ushort.TryParse( data, NumberStyles.Integer,
           CultureInfo.CurrentCulture, out FPGA_Off ) == false;
+        if ( e.Handled )
+        {
+          return;
+        }
       }
 
       // The value is a full uint, unlike the address and offset, and accepts the same decimal or
@@ -357,6 +373,10 @@ namespace ProViewer4.Controls
       {
         e.Handled = uint.TryParse( data, NumberStyles.Integer,
           CultureInfo.CurrentCulture, out FPGA_Val ) == false;
+        if ( e.Handled )
+        {
+          return;
+        }
       }
 
       ushort FPGA = (ushort)( FPGA_Addr + FPGA_Off );
@@ -395,14 +415,16 @@ namespace ProViewer4.Controls
     {
       ProViewerViewModel viewModel = this.FindViewModel();
       // This is the Windows Forms dialog, since WPF in .NET 4.0 has no folder picker.
-      System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-      // The dialog opens at the current directory. Cancelling leaves the directory unchanged.
-      folderBrowserDialog.SelectedPath = viewModel.TemporaryRecordDirectory;
-      folderBrowserDialog.ShowNewFolderButton = true;
-      if ( folderBrowserDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK )
-        return;
+      using ( System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog() )
+      {
+        // The dialog opens at the current directory. Cancelling leaves the directory unchanged.
+        folderBrowserDialog.SelectedPath = viewModel.TemporaryRecordDirectory;
+        folderBrowserDialog.ShowNewFolderButton = true;
+        if ( folderBrowserDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK )
+          return;
 
-      viewModel.TemporaryRecordDirectory = folderBrowserDialog.SelectedPath;
+        viewModel.TemporaryRecordDirectory = folderBrowserDialog.SelectedPath;
+      }
     }
 
     #endregion // Event Handler Methods

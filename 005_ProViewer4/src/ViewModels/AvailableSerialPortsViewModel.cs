@@ -37,8 +37,7 @@ namespace ProViewer4.ViewModels
         }
 
         /// <summary>
-        /// Stays false until the probe adds ports. This property raises no change notice of its
-        /// own.
+        /// Stays false until the probe adds ports, and is raised again when it has.
         /// </summary>
         public bool IsAtLeastOneComPortAvailable
         {
@@ -94,6 +93,7 @@ namespace ProViewer4.ViewModels
              {
                  comPorts.Add(s);
              }
+             RaisePropertyChanged(() => IsAtLeastOneComPortAvailable);
              };
             act.ScheduleOnUiThread ();
         }

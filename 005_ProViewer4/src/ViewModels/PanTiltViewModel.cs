@@ -324,9 +324,8 @@ namespace ProViewer4.ViewModels
             double stopToCurrent = Math.Abs(ScanProfile.PanStopPosition - currentPanAngle);
             // The first leg heads to the farther end. For example, with start 0, stop 90 and
             // current 80, the distances are 80 and 10, so the flag is set false and the toggle in
-            // MoveToNextScanPoint sends the mount to 0.
-            if (startToCurrent > stopToCurrent)
-                ScanProfile.MovingToStartPosition = false;
+            // MoveToNextScanPoint sends the mount to 0; nearer the start it is set true.
+            ScanProfile.MovingToStartPosition = !(startToCurrent > stopToCurrent);
 
             MoveToNextScanPoint();
             RaisePropertyChanged(() => IsScanning);
@@ -334,7 +333,7 @@ namespace ProViewer4.ViewModels
 
         public bool StartContinuousScanCanExecute()
         {
-            return _mgr.IsConnected && _mgr.SupportsClosedLoopControl;
+            return _mgr.IsConnected && _mgr.SupportsClosedLoopControl && !IsScanning;
         }
 
         private void MoveToNextScanPoint()
@@ -495,6 +494,7 @@ namespace ProViewer4.ViewModels
         private void RaiseAllPropertiesChanged()
         {
             RaisePropertyChanged(() => IsConnected);
+            RaisePropertyChanged(() => IsConnectButtonAvailable);
             RaisePropertyChanged(() => SupportsScanning);
             RaisePropertyChanged(() => CommDelayMs);
             RaisePropertyChanged(() => InteractiveSpeed);

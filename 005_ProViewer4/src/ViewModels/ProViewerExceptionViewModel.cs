@@ -299,15 +299,15 @@ namespace ProViewer4.ViewModels
 
             if (!string.IsNullOrEmpty(UnhandledExceptionContext))
             {
-                sb.AppendFormat("Unhandled Exception Context: " + UnhandledExceptionContext + Environment.NewLine);
+                sb.Append("Unhandled Exception Context: " + UnhandledExceptionContext + Environment.NewLine);
                 sb.AppendLine();
             }
 
             sb.AppendLine(Properties.Resources.Stacktrace);
 
             // Splitting on '\r' and '\n' separately turns each CRLF into an empty entry. The empty
-            // check below drops those.
-            string[] lines = ex.StackTrace.Split(new[] { '\r', '\n' });
+            // check below drops those. An exception never thrown has no stack trace.
+            string[] lines = (ex.StackTrace ?? string.Empty).Split(new[] { '\r', '\n' });
             foreach (string line in lines)
             {
                 // Only the first split entry can set Description, and only when it was cleared
@@ -597,6 +597,8 @@ namespace ProViewer4.ViewModels
                 response = (WebResponse)_request.GetResponse();
                 StreamReader sr = new StreamReader(response.GetResponseStream());
                 string result = sr.ReadToEnd().Trim();
+                sr.Dispose();
+                response.Close();
 
                 // A response without <Success> is only traced, unless requireSuccess is set. In
                 // that case ParseResult throws and the catch below handles it.
@@ -658,7 +660,7 @@ namespace ProViewer4.ViewModels
         public string GetHashExceptionCode()
         {
             return string.Format("ExceptionHashCode={0},MessageHashCode={1};StackTraceHashCode={2}",
-                                 CurrentException.GetType().Name.GetHashCode() , CurrentException.Message.GetHashCode (), CurrentException.StackTrace.GetHashCode ());
+                                 CurrentException.GetType().Name.GetHashCode() , CurrentException.Message.GetHashCode (), (CurrentException.StackTrace ?? string.Empty).GetHashCode ());
         }
         #endregion
     }

@@ -1169,7 +1169,7 @@ namespace ProViewer4.ViewModels
                         {
                             File.Delete(path);
                         }
-                        catch (IOException)
+                        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                         {
                             ((IApp)(Application.Current)).Interlocution.NotifyUserOfMistake("The file can not be overwritten");
 
@@ -1199,7 +1199,7 @@ namespace ProViewer4.ViewModels
                                 for (int i = 0; i < files.Length; i++)
                                 {
                                     var fileBefore = files[i];
-                                    var fileAfter = dirName + "\\" + fileBaseName;
+                                    var fileAfter = Path.Combine(dirName, fileBaseName);
                                     if (i > 0)
                                     {
                                         fileAfter += "_" + i;
@@ -1217,11 +1217,17 @@ namespace ProViewer4.ViewModels
                             }
                         }
                     });
-                    // Runs whether the move succeeded or threw, so IsBusy is always cleared.
+                    // Runs whether the move succeeded or threw, so IsBusy is always cleared. A failed
+                    // move is told to the user; the recording stays where it was.
                     t.ContinueWith((task) =>
                     {
                         _IsSaving = false;
                         RaisePropertyChanged(() => IsBusy);
+                        if (task.IsFaulted)
+                        {
+                            Action tell = () => App.The.Interlocution.NotifyUserOfError(string.Format("The recording could not be saved as {0}: {1}", path, task.Exception.InnerException.Message));
+                            tell.ScheduleOnUiThread();
+                        }
                     }
                     );
                     return;
@@ -1965,9 +1971,11 @@ namespace ProViewer4.ViewModels
             AllAvailableNetSonar.UpdateFrom(sonarInfo);
             IsSearchingForNet = false;
             // Exactly one sonar with one head is opened at once without asking the user. That path
-            // returns before the notifications below.
+            // raises the list and the search flag, and returns before the other notifications.
             if (sonarInfo.Count == 1 && sonarInfo[0].Heads.Length == 1 && OpenNetCanExecute())
             {
+                RaisePropertyChanged(() => AllAvailableNetSonar);
+                RaisePropertyChanged(() => IsSearchingForNet);
                 OpenNetExecute();
                 return;
             }

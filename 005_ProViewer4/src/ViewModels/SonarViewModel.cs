@@ -133,7 +133,7 @@ namespace ProViewer4.ViewModels
         /// <summary>
         /// Turning auto on from off only passes the flag to the base. Every other set goes through
         /// the else branch, which always ends by writing the source level. That is the remembered
-        /// manual value on a true-to-false change, and 1 otherwise.
+        /// manual value, and 1 while none has been set.
         /// </summary>
         public override bool IsAutoSourceLevelEnabled
         {
@@ -156,11 +156,9 @@ namespace ProViewer4.ViewModels
 
                     // Store the manual value off.
                     Nullable<float> storedManualAutoSourceLevel = null;
-                    // Only a real on-to-off change picks up the remembered level. Setting false
-                    // while already off, or true while already on, leaves it null, so the level
-                    // becomes 1.
-                    if (!value && base.IsAutoSourceLevelEnabled)
-                        storedManualAutoSourceLevel = _ManualSourceLevel;
+                    // Every set here picks up the remembered level, so setting false while already
+                    // off, or true while already on, keeps the manual level.
+                    storedManualAutoSourceLevel = _ManualSourceLevel;
 
                     base.IsAutoSourceLevelEnabled = value;
                     RaisePropertyChanged(() => IsAutoSourceLevelEnabled);

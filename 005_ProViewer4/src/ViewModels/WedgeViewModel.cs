@@ -74,12 +74,12 @@ namespace ProViewer4.ViewModels
 
                 // Snapshots the live range each time recording toggles. While recording,
                 // MaximumRange and MinimumRange report these values, so range changes made
-                // mid-recording do not change what is reported. Only MaximumRange is announced
-                // here.
+                // mid-recording do not change what is reported. Both are announced here.
                 case "Recording":
                     _RecordingMaximumRange = StopRange.Internal;
                     _RecordingMinimumRange = StartRange.Internal;
                     RaisePropertyChanged(() => MaximumRange);
+                    RaisePropertyChanged(() => MinimumRange);
                     break;
             }
         }
@@ -184,6 +184,7 @@ namespace ProViewer4.ViewModels
             RaisePropertyChanged(() => IsFileSonarConnected);
             RaisePropertyChanged(() => IsNetworkSonarConnected);
             RaisePropertyChanged(() => IsSonarConnected);
+            RaisePropertyChanged(() => RealFilePanTiltVisible);
             base.OnSonarDisconnected();
         }
 
