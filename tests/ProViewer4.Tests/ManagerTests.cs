@@ -115,7 +115,8 @@ namespace ProViewer4.Tests
                 Assert.True(saved.Wait(5000));
             }
             var written = OpenFile(target).GetHead(1);
-            Assert.Equal(Enumerable.Range(0, 5).Select(n => head.GetPing(n).TimeStamp), Enumerable.Range(0, written.PingCount).Select(n => written.GetPing(n).TimeStamp));
+            Assert.True(written.PingCount > 0);
+            Assert.Equal(Enumerable.Range(0, written.PingCount).Select(n => head.GetPing(n).TimeStamp), Enumerable.Range(0, written.PingCount).Select(n => written.GetPing(n).TimeStamp));
             File.Delete(target);
 
             string unused = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".son");

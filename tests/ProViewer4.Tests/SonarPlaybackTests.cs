@@ -96,9 +96,11 @@ namespace ProViewer4.Tests
                     arrived.Reset();
                 }
 
+                // A refetch of the stop ping may still be in flight from the end of the run.
                 controller.PlayAtSpeed(1);
-                Assert.True(arrived.WaitOne(5000));
-                lock (numbers) Assert.Equal(2, numbers[0]);
+                Func<bool> fewer = () => { lock (numbers) return numbers.Count(n => n != 5) < 1; };
+                while (fewer()) Assert.True(arrived.WaitOne(5000));
+                lock (numbers) Assert.Equal(2, numbers.First(n => n != 5));
                 controller.Stop();
             }
         }
