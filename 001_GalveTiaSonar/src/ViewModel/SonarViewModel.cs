@@ -65,14 +65,19 @@ namespace GalveTia.Sonar.ViewModel
 			SonarController = null;
 			NetworkSettings = NetworkSettingsModel.NetworkSettings;
 			RaisePropertyChanged(() => NetworkSettings);
+			RaiseNetworkSettingsChanged();
+
+			OnSonarDisconnected();
+		}
+
+		private void RaiseNetworkSettingsChanged()
+		{
 			RaisePropertyChanged(() => IpAddress);
 			RaisePropertyChanged(() => IPMulticastAddress);
 			RaisePropertyChanged(() => DHCPServerEnabled);
 			RaisePropertyChanged(() => UseStaticIP);
 			RaisePropertyChanged(() => SubnetMask);
 			RaisePropertyChanged(() => Gateway);
-
-			OnSonarDisconnected();
 		}
 
 		private void UpdateAllSettings()
@@ -95,12 +100,7 @@ namespace GalveTia.Sonar.ViewModel
 			RaisePropertyChanged(() => StartRange);
 			RaisePropertyChanged(() => IsAutoSourceLevelEnabled);
 			RaisePropertyChanged(() => SourceLevel);
-			RaisePropertyChanged(() => IpAddress);
-			RaisePropertyChanged(() => IPMulticastAddress);
-			RaisePropertyChanged(() => DHCPServerEnabled);
-			RaisePropertyChanged(() => UseStaticIP);
-			RaisePropertyChanged(() => SubnetMask);
-			RaisePropertyChanged(() => Gateway);
+			RaiseNetworkSettingsChanged();
 			RaisePropertyChanged(() => Gain);
 			RaisePropertyChanged(() => TVG);
 			RaisePropertyChanged(() => IsInAltPingMode);

@@ -91,6 +91,18 @@ namespace GalveTia.FENBETO
             }
             sonar.Dispose();
         }
+
+        /// <summary>
+        /// Closes the current file under the file lock; later writes then find no file.
+        /// </summary>
+        private void CloseFile()
+        {
+            lock( _fileSonarLock )
+            {
+                Close( _fileSonar, _fileHeads );
+                _fileSonar = null;
+            }
+        }
         #endregion
         #region Public Properties
         /// <summary>
@@ -359,10 +371,10 @@ namespace GalveTia.FENBETO
                         // so on.
                         string p1 = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName));
                         string ext = Path.GetExtension(FileName);    
-                        bool complete = false;
                         lock( _fileSonarLock )
                         {
                             ISonar nexFile = _SonarFactory.CreateSonar();
+                            bool complete = false;
                             int num = 0;
                             do
                             {
@@ -397,32 +409,25 @@ namespace GalveTia.FENBETO
                                 Close( _fileSonar, _fileHeads );
                                 _fileSonar = nexFile;
                                 _fileHeads = nexHeads;
+                                lock( _filenamesSavedTo )
+                                {
+                                    _filenamesSavedTo.Add(next);
+                                }
+                                // Raised on the thread pool so that listeners cannot stall
+                                // recording. next is captured per split.
+                                ThreadPool.QueueUserWorkItem( x => { var fs = FileSplit; if(fs != null) { fs( this, new SonSaveEventArgs( next ) ); }});
                             }
                             else
                             {
                                 nexFile.Dispose();
                             }
                         }
-                        if( complete )
-                        {
-                            lock( _filenamesSavedTo )
-                            {
-                                _filenamesSavedTo.Add(next);
-                            }
-                            // Raised on the thread pool so that listeners cannot stall recording.
-                            // next is captured per split.
-                            ThreadPool.QueueUserWorkItem( x => { var fs = FileSplit; if(fs != null) { fs( this, new SonSaveEventArgs( next ) ); }});
-                        }
                     }
                 }
             }
 
             // The earlier parts were closed at their splits; the current one is closed here.
-            lock( _fileSonarLock )
-            {
-                Close( _fileSonar, _fileHeads );
-                _fileSonar = null;
-            }
+            CloseFile();
             _isCancellationRequested = false;
             // Raised on the worker thread, before the stopped signal is set.
             DoneSaving(this, new SonSaveEventArgs(_filenamesSavedTo));
@@ -481,11 +486,7 @@ namespace GalveTia.FENBETO
             }
             else
             {
-                lock( _fileSonarLock )
-                {
-                    Close( _fileSonar, _fileHeads );
-                    _fileSonar = null;
-                }
+                CloseFile();
             }
             _stoppedSignalEvent.Dispose();
             _newDataTriggerEvent.Dispose();
