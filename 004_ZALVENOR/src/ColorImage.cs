@@ -14,7 +14,6 @@ namespace ZALVENOR
       /// </summary>
       readonly HandleRef _handle;
       bool _disposed = false;
-      readonly bool _owned = true;
 
       public ColorImage()
       {
@@ -24,11 +23,10 @@ namespace ZALVENOR
           _handle = new HandleRef(this, result);
       }
 
-        // handle for objects returned from the SDK to C# that DO NOT OWN their objects
+        // handle for an image that the SDK creates and returns to C#; this instance destroys it
       internal ColorImage(IntPtr p)
         {
           _handle = new HandleRef(this, p);
-          _owned = false;
         }
 
         /// <summary>
@@ -56,8 +54,7 @@ namespace ZALVENOR
               return;
 
           _disposed = true;
-          if (_owned)
-              NativeMethods.BVTColorImage_Destroy(_handle);
+          NativeMethods.BVTColorImage_Destroy(_handle);
         }
 
         /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Text;
 using System.Threading;
 using GalveTia.FENBETO;
@@ -125,20 +127,53 @@ namespace ProViewer4.Tests
             File.Delete(unused);
         }
 
+        // A recording sonar on a full disk: CreateFile leaves its file behind and fails.
+        private class FullDiskSonar : RealProxy
+        {
+            public FullDiskSonar() : base(typeof(ISonar)) { }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                if (call.MethodName != "CreateFile")
+                    return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+                File.WriteAllText((string)call.Args[0], "");
+                return new ReturnMessage(new IOException("disk full"), call);
+            }
+        }
+
+        // The first file is made on the real sonar, the splits on a full disk.
+        private class FullDiskFactory : ModelFactory, IModelFactory
+        {
+            private int _made;
+
+            ISonar IModelFactory.CreateSonar()
+            {
+                return _made++ == 0 ? CreateSonar() : (ISonar)new FullDiskSonar().GetTransparentProxy();
+            }
+        }
+
         [Fact]
         public void FileManagerKeepsRecordingWhenASplitFileCannotBeMade()
+        {
+            // The folder is removed after the start, or the disk is full.
+            KeepsRecordingWhenSplitsFail(_factory, folder => Directory.Delete(folder, true));
+            KeepsRecordingWhenSplitsFail(new FullDiskFactory(), folder => { });
+        }
+
+        private void KeepsRecordingWhenSplitsFail(IModelFactory factory, Action<string> afterStart)
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
             var source = OpenFile(_recording.Path);
             var head = source.GetHead(1);
-            using (var recorder = new FileManager(Path.Combine(folder, "run.son"), source, _factory) { MaxFileSizeMb = 0 })
+            using (var recorder = new FileManager(Path.Combine(folder, "run.son"), source, factory) { MaxFileSizeMb = 0 })
             {
                 var saved = new ManualResetEventSlim();
                 string[] savedFiles = null;
                 recorder.DoneSaving += (s, e) => { savedFiles = e.SavedFiles; saved.Set(); };
                 recorder.Start();
-                Directory.Delete(folder, true);
+                afterStart(folder);
                 for (int n = 0; n < 3; n++)
                     recorder.OnNewPing(this, new PingEventArgs(head.GetPing(n)));
                 Thread.Sleep(300);
@@ -146,6 +181,8 @@ namespace ProViewer4.Tests
                 Assert.True(saved.Wait(5000));
                 Assert.Equal(new[] { Path.Combine(folder, "run.son") }, savedFiles);
             }
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
         }
 
         [Fact]

@@ -367,7 +367,7 @@ namespace GalveTia.FENBETO
                     {
                         string next;
                         // A file "D:\x\run.son" with one name saved gives "D:\x\run_1.son". If
-                        // that can't be created, it tries "run_1_1.son", then "run_1_2.son", and
+                        // that exists, it tries "run_1_1.son", then "run_1_2.son", and
                         // so on.
                         string p1 = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName));
                         string ext = Path.GetExtension(FileName);    
@@ -384,8 +384,14 @@ namespace GalveTia.FENBETO
                                     next += "_" + num;
                                 }
                                 next += ext;
-                                // A file that already exists moves to the next suffix. Any other
-                                // failure lasts, so recording goes on in the current file.
+                                // A file that already exists moves to the next suffix. A failed
+                                // create lasts, even where it left the file behind, so recording
+                                // goes on in the current file.
+                                if( File.Exists( next ) )
+                                {
+                                    num++;
+                                    continue;
+                                }
                                 try
                                 {
                                     nexFile.CreateFile( next, _fileSonar, "" );
@@ -393,12 +399,8 @@ namespace GalveTia.FENBETO
                                 }
                                 catch( Exception e )
                                 {
-                                    if( !File.Exists( next ) )
-                                    {
-                                        Trace.TraceError( "FileManager: cannot create {0}: {1}", next, e.Message );
-                                        break;
-                                    }
-                                    num++;
+                                    Trace.TraceError( "FileManager: cannot create {0}: {1}", next, e.Message );
+                                    break;
                                 }
                             } while (!complete);
                             if( complete )
