@@ -155,10 +155,9 @@ namespace ProViewer4.ViewModels
                     // We need to restore the source level so that it isn't left in an inbetween state possibly without the user knowing.
 
                     // Store the manual value off.
-                    Nullable<float> storedManualAutoSourceLevel = null;
                     // Every set here picks up the remembered level, so setting false while already
                     // off, or true while already on, keeps the manual level.
-                    storedManualAutoSourceLevel = _ManualSourceLevel;
+                    Nullable<float> storedManualAutoSourceLevel = _ManualSourceLevel;
 
                     base.IsAutoSourceLevelEnabled = value;
                     RaisePropertyChanged(() => IsAutoSourceLevelEnabled);
