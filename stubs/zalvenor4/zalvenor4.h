@@ -1,5 +1,5 @@
 /* Stand-in for the sonar device and its SDK (libzalvenor4): the shared declarations of the
- * stand-in's own objects. Written from the callers in 004_ZALVENOR and 001; see README. */
+ * stand-in's own objects. Written from the callers in ZALVENOR and 001; see README. */
 #ifndef ZALVENOR4_H
 #define ZALVENOR4_H
 
