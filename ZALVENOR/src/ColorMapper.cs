@@ -251,8 +251,7 @@ namespace ZALVENOR
             
             // The returned ColorImage wraps the pointer produced by the native call, so the caller
             // should dispose it.
-            var output = new ColorImage(outputPtr);
-            return output;           
+            return new ColorImage(outputPtr);
         }              
         /// <summary>
         /// Reports the colour used for the top end of the range as separate red, green and blue
@@ -323,7 +322,7 @@ namespace ZALVENOR
         /// <summary>
         /// Lets other wrappers pass this mapper's native handle into their own native calls.
         /// </summary>
-        internal System.Runtime.InteropServices.HandleRef Handle
+        internal HandleRef Handle
         {
             get { return _handle; }
         }

@@ -172,7 +172,7 @@ namespace ZALVENOR
         }
         
 
-        internal System.Runtime.InteropServices.HandleRef Handle
+        internal HandleRef Handle
         {
             get { return _handle; }
         }

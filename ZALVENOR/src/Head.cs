@@ -926,8 +926,7 @@ namespace ZALVENOR
             
             // The Ping receives this head along with the native pointer. The head must therefore
             // stay undisposed for as long as the Ping uses it.
-            Ping p = new Ping(this, ppPing);
-            return p;
+            return new Ping(this, ppPing);
             
         }
 
@@ -949,8 +948,7 @@ namespace ZALVENOR
                 throw new SdkException(ret);
             }
             
-            Ping p = new Ping(this, ppPing);
-            return p;
+            return new Ping(this, ppPing);
         }
 
         public Ping GetPingMulticast(Int32 ping_num)
@@ -1388,8 +1386,7 @@ namespace ZALVENOR
                 throw new SdkException(ret);
             }
 
-            Orientation o = new Orientation(ppOrientation);
-            return o;
+            return new Orientation(ppOrientation);
         }
 
         public void SetAuxMountingOrientation(Orientation orient)
@@ -1425,8 +1422,7 @@ namespace ZALVENOR
                 throw new SdkException(ret);
             }
 
-            Orientation o = new Orientation(ppOrientation);
-            return o;
+            return new Orientation(ppOrientation);
         }
 
         public Int32 TransducerCount
@@ -1470,8 +1466,7 @@ namespace ZALVENOR
                 throw new SdkException(ret);
             }
 
-            Orientation o = new Orientation(ppOrientation);
-            return o;
+            return new Orientation(ppOrientation);
         }
 
         public void SetMountType(MountType type)

@@ -169,7 +169,7 @@ namespace ZALVENOR
             if (retval != 0)
                 throw new SdkException(retval);
             // Any positive value counts as valid. Zero and negative values return false.
-            return (valid > 0) ? true : false;
+            return valid > 0;
         }
 
         /// <summary>
@@ -495,9 +495,7 @@ namespace ZALVENOR
             GC.KeepAlive(this);
             if (retval != 0)
                 throw new SdkException(retval);
-            MagImage mgImg = new MagImage(img);
-
-            return mgImg;
+            return new MagImage(img);
         }
 
         /// <summary>
@@ -530,8 +528,7 @@ namespace ZALVENOR
             if (retval != 0)
                 throw new SdkException(retval);
 
-            MagImage mgImg = new MagImage(img);
-            return mgImg;
+            return new MagImage(img);
         }
 
         /// <summary>
@@ -565,9 +562,7 @@ namespace ZALVENOR
             GC.KeepAlive(this);
             if (retval != 0)
                 throw new SdkException(retval);
-            RangeProfile rg = new RangeProfile(ranges);
-
-            return rg;
+            return new RangeProfile(ranges);
         }
 
         /// <summary>
@@ -596,9 +591,7 @@ namespace ZALVENOR
             GC.KeepAlive(this);
             if (retval != 0)
                 throw new SdkException(retval);
-            RangeProfile rg = new RangeProfile(ranges);
-
-            return rg;
+            return new RangeProfile(ranges);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace ZALVENOR
         private bool _disposed = false;
 
         // Instances of this class cannot be instantiated directly. The OBNOROSonar object creates this one.
-        internal MagImage(System.IntPtr p)
+        internal MagImage(IntPtr p)
         {
             // HandleRef pairs the pointer with this wrapper, so the wrapper stays reachable for as
             // long as a native call that receives the handle is running.

@@ -129,8 +129,7 @@ namespace ZALVENOR
                 if (result != 0)
                     throw new SdkException(result);
 
-                NavData navData = new NavData(nav);
-                return navData;
+                return new NavData(nav);
             }
         }
 
@@ -160,8 +159,7 @@ namespace ZALVENOR
             if (result != 0)
                 throw new SdkException(result);
 
-            NavData navData = new NavData(nav);
-            return navData;
+            return new NavData(nav);
         }
 
         public void enableMessage(int message_type)

@@ -196,9 +196,7 @@ namespace ZALVENOR
                 // attempt.
                 if (res != 0) throw new SdkException(res);
 
-                var o = new PanTilt(pt);
-
-                return o;
+                return new PanTilt(pt);
             }
         }
 
@@ -547,7 +545,7 @@ namespace ZALVENOR
             }
             // Any positive flag means in progress. Zero and negative values both give false, e.g.
             // 1 gives true, while 0 and -1 give false.
-            return is_in_progress > 0 ? true : false;
+            return is_in_progress > 0;
         }
 
         /// <summary>

@@ -61,8 +61,7 @@ namespace ZALVENOR
     {
       // Initialised to zero because it is passed by ref and read back only when the call reports
       // success.
-      IntPtr the_copy;
-      the_copy = IntPtr.Zero;
+      IntPtr the_copy = IntPtr.Zero;
       // Checked before every native call, so no call is ever made on a destroyed handle.
       if (_disposed)
         throw new ObjectDisposedException("OBNOROPing");
@@ -74,8 +73,7 @@ namespace ZALVENOR
       if (errCode != 0) throw new SdkException(errCode);
       // The copy owns its own native handle and is destroyed independently of this ping. It keeps
       // the same parent Head. On a nonzero error code no wrapper is built and nothing is returned.
-      var copy = new Ping(_parent, the_copy);
-      return copy;
+      return new Ping(_parent, the_copy);
     }
 
     public void AdjustRange(float new_start,
@@ -221,8 +219,7 @@ namespace ZALVENOR
     [Obsolete("This method is obsolete.", false)]
     public MagImage GetImage()
     {
-      IntPtr img;
-      img = IntPtr.Zero;
+      IntPtr img = IntPtr.Zero;
       if (_disposed)
         throw new ObjectDisposedException("OBNOROPing");
       var errCode = NativeMethods.OBNOROPing_GetImage(_handle, ref img);
@@ -230,36 +227,31 @@ namespace ZALVENOR
       if (errCode != 0) throw new SdkException(errCode);
       // The pointer filled in by the library is wrapped in a new MagImage, which the caller then
       // holds independently of this ping.
-      MagImage res = new MagImage(img);
-      return res;
+      return new MagImage(img);
     }
 
     [Obsolete("This method is obsolete.", false)]
     public MagImage GetImageXY()
     {
-      IntPtr img;
-      img = IntPtr.Zero;
+      IntPtr img = IntPtr.Zero;
       if (_disposed)
         throw new ObjectDisposedException("OBNOROPing");
       var errCode = NativeMethods.OBNOROPing_GetImageXY(_handle, ref img);
       GC.KeepAlive(this);
       if (errCode != 0) throw new SdkException(errCode);
-      MagImage res = new MagImage(img);
-      return res;
+      return new MagImage(img);
     }
 
     [Obsolete("This method is obsolete.", false)]
     public MagImage GetImageRTheta()
     {
-      IntPtr img;
-      img = IntPtr.Zero;
+      IntPtr img = IntPtr.Zero;
       if (_disposed)
         throw new ObjectDisposedException("OBNOROPing");
       var errCode = NativeMethods.OBNOROPing_GetImageRTheta(_handle, ref img);
       GC.KeepAlive(this);
       if (errCode != 0) throw new SdkException(errCode);
-      MagImage res = new MagImage(img);
-      return res;
+      return new MagImage(img);
     }
 
     public float MaxReturnSignal
@@ -278,8 +270,7 @@ namespace ZALVENOR
 
     public NavData GetNavDataCopy()
     {
-      IntPtr nav_data;
-      nav_data = IntPtr.Zero;
+      IntPtr nav_data = IntPtr.Zero;
       if (_disposed)
         throw new ObjectDisposedException("OBNOROPing");
       var errCode = NativeMethods.OBNOROPing_GetNavDataCopy(_handle, ref nav_data);
@@ -287,8 +278,7 @@ namespace ZALVENOR
       if (errCode != 0) throw new SdkException(errCode);
       // The NavData returned is a separate native object wrapped for the caller, not a view of the
       // ping's own data.
-      NavData res = new NavData(nav_data);
-      return res;
+      return new NavData(nav_data);
     }
 
     /// <summary>
@@ -297,8 +287,7 @@ namespace ZALVENOR
     /// </summary>
     public bool TryGetNavDataCopy( out NavData nav_data)
     {
-      IntPtr nd;
-      nd = IntPtr.Zero;
+      IntPtr nd = IntPtr.Zero;
       if (_disposed)
         throw new ObjectDisposedException("OBNOROPing");
       var errCode = NativeMethods.OBNOROPing_GetNavDataCopy(_handle, ref nd);
@@ -367,8 +356,7 @@ namespace ZALVENOR
 
     public Orientation GetPositionerOrientationCopy()
     {
-      IntPtr orient;
-      orient = IntPtr.Zero;
+      IntPtr orient = IntPtr.Zero;
       if (_disposed)
         throw new ObjectDisposedException("OBNOROPing");
       var errCode = NativeMethods.OBNOROPing_GetPositionerOrientationCopy(_handle, ref orient);
@@ -376,8 +364,7 @@ namespace ZALVENOR
       if (errCode != 0) throw new SdkException(errCode);
       // Wraps the separate orientation object returned by the library, in the same way as the nav
       // data copy.
-      Orientation res = new Orientation(orient);
-      return res;
+      return new Orientation(orient);
     }
 
     public void SetPositionerRotations(double X_axis_degrees, double Y_axis_degrees, double Z_axis_degrees)

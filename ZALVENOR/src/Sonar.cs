@@ -360,8 +360,7 @@ namespace ZALVENOR
 
             // The pointer filled in by the native call is wrapped in a new Ping each time the
             // method is called.
-            var res = new Ping(p);
-            return res;
+            return new Ping(p);
         }
 
         /// <summary>
@@ -388,8 +387,7 @@ namespace ZALVENOR
 
             // This sonar is passed along with the native pointer. Ping, NavData, Orientation,
             // EventMark and NetworkSettings are built from the pointer alone.
-            var res = new Head(this, p);
-            return res;
+            return new Head(this, p);
         }
 
         /// <summary>
@@ -607,8 +605,7 @@ namespace ZALVENOR
                 throw new SdkException(result);
             }
 
-            var res = new NavData(p);
-            return res;
+            return new NavData(p);
         }
 
         /// <summary>
@@ -680,8 +677,7 @@ namespace ZALVENOR
                 throw new SdkException(result);
             }
 
-            var res = new Orientation(p);
-            return res;
+            return new Orientation(p);
         }
 
         /// <summary>
@@ -753,8 +749,7 @@ namespace ZALVENOR
                 throw new SdkException(result);
             }
 
-            var res = new EventMark(p);
-            return res;
+            return new EventMark(p);
         }
 
         /// <summary>
@@ -780,8 +775,7 @@ namespace ZALVENOR
                     throw new SdkException(result);
                 }
 
-                var res = new NetworkSettings(p);
-                return res;
+                return new NetworkSettings(p);
             }
         }
 
