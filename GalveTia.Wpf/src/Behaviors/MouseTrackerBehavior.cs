@@ -75,8 +75,7 @@ namespace GalveTia.Wpf.Behaviors
         {
 
             // The position is relative to the element, not to the window.
-            Point position = e.GetPosition(this.AssociatedObject);
-            this.MousePosition = position;
+            this.MousePosition = e.GetPosition(this.AssociatedObject);
         }
    
         private void MouseWheelEvent(Object sender, MouseWheelEventArgs e)
@@ -100,8 +99,7 @@ namespace GalveTia.Wpf.Behaviors
 
         void _controlledObject_MouseMove(object sender, MouseEventArgs e)
         {
-            Point position = e.GetPosition(this.AssociatedObject);
-            this.MousePosition = position;
+            this.MousePosition = e.GetPosition(this.AssociatedObject);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace GalveTia.Wpf.Controls
         public void SetLowerValueVisibility()
         {
             var visibleSlider = Invert ? UpperSlider : LowerSlider;
-            if (IsLowerValueVisible == true)
+            if (IsLowerValueVisible)
             {
                 visibleSlider.Visibility = Visibility.Visible;
             }
@@ -120,9 +120,8 @@ namespace GalveTia.Wpf.Controls
         /// </summary>
         protected virtual void OnInvertChanged(bool? OldValue, bool? NewValue)
         {
-            var sliderVisibility = (NewValue.HasValue ? NewValue.GetValueOrDefault() : false) ? Visibility.Visible : Visibility.Visible;
-            LowerSlider.Visibility = sliderVisibility;
-            UpperSlider.Visibility = sliderVisibility;
+            LowerSlider.Visibility = Visibility.Visible;
+            UpperSlider.Visibility = Visibility.Visible;
 
             SetLowerValueVisibility();
         }
@@ -135,7 +134,7 @@ namespace GalveTia.Wpf.Controls
         void RangeSlider_LayoutUpdated(object sender, EventArgs e)
         {
             var visibleSlider = Invert ? UpperSlider : LowerSlider;
-            if (IsLowerValueVisible == true)
+            if (IsLowerValueVisible)
             {
                 visibleSlider.Visibility = Visibility.Visible;
             }
@@ -149,7 +148,7 @@ namespace GalveTia.Wpf.Controls
         {
             var visibleSlider = Invert ? UpperSlider : LowerSlider;
 
-            if (newValue == true && newValue != null)
+            if (newValue == true)
             {
                 visibleSlider.Visibility = Visibility.Visible;
             }
@@ -313,7 +312,7 @@ namespace GalveTia.Wpf.Controls
         internal double? ConvertToVisual(object value)
         {
             var valueD = value as double?;
-            if (valueD == null || Invert == false)
+            if (valueD == null || !Invert)
             {
                 return valueD;
             }
@@ -327,7 +326,7 @@ namespace GalveTia.Wpf.Controls
         internal double? Convert(object value)
         {
             var valueD = value as double?;
-            if (valueD == null || Invert == false)
+            if (valueD == null || !Invert)
             {
                 return valueD;
             }

@@ -42,7 +42,7 @@ namespace GalveTia.Wpf.Helpers
 		/// T is picked at run time from the target type. A null value, parameter or target type
 		/// gives null, and so does a type without a wrapper.
 		/// </summary>
-		private object DoCalculate(object value, Type targetType, object parameter, Operation calcuation)
+		private object DoCalculate(object value, Type targetType, object parameter, Operation calculation)
 		{
 			if (value == null || parameter == null || targetType == null)
 			{
@@ -63,7 +63,7 @@ namespace GalveTia.Wpf.Helpers
 			}
 
 			MethodInfo genericMethodCalc = methodCalc.MakeGenericMethod(inputType);
-			return genericMethodCalc.Invoke(this, new object[] { value, parameter, calcuation });
+			return genericMethodCalc.Invoke(this, new object[] { value, parameter, calculation });
 		}
 
 		/// <summary>

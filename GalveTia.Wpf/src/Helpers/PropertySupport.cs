@@ -22,7 +22,7 @@ namespace  GalveTia.Wpf.Helpers
             // The lambda must be a bare property access such as () => Name; a method call or
             // arithmetic body throws ArgumentException.
             MemberExpression memberExpression;
-            PropertyInfo info = ExtractProperty(propertyExpression, out memberExpression);
+            ExtractProperty(propertyExpression, out memberExpression);
             return memberExpression.Member.Name;
         }
 
@@ -50,7 +50,7 @@ namespace  GalveTia.Wpf.Helpers
 
             // Binding to _this makes the delegate an open call on that one instance; _this must be
             // of the property's declaring type.
-            return (Delegate.CreateDelegate(Expression.GetDelegateType(paramTypes.ToArray()), _this, setMethod));
+            return (Delegate.CreateDelegate(Expression.GetDelegateType(paramTypes), _this, setMethod));
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace  GalveTia.Wpf.Helpers
         {
             if (propertyExpression == null)
             {
-                throw new ArgumentNullException("propertyExpresssion");
+                throw new ArgumentNullException("propertyExpression");
             }
 
             // A lambda over a value-type property of type object has a Convert node as its body
@@ -126,14 +126,14 @@ namespace  GalveTia.Wpf.Helpers
 
             if (memberExpression == null)
             {
-                throw new ArgumentException("The expression is not a member access expression.", "propertyExpresssion");
+                throw new ArgumentException("The expression is not a member access expression.", "propertyExpression");
             }
 
             // Field access also produces a MemberExpression, so this rejects fields explicitly.
             var property = memberExpression.Member as PropertyInfo;
             if (property == null)
             {
-                throw new ArgumentException("The member access expression does not access a property.", "propertyExpresssion");
+                throw new ArgumentException("The member access expression does not access a property.", "propertyExpression");
             }
 
             return property;

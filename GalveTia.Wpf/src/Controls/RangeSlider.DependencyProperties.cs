@@ -253,7 +253,7 @@ namespace GalveTia.Wpf.Controls
         [Category("Appearance"), Bindable(true)]
         public object LowerTag
         {
-            get { return (object)GetValue(LowerTagProperty); }
+            get { return GetValue(LowerTagProperty); }
             set { SetValue(LowerTagProperty, value); }
         }
 
@@ -499,9 +499,8 @@ namespace GalveTia.Wpf.Controls
 
         protected virtual void OnTicksChanged(DoubleCollection OldValue, DoubleCollection NewValue)
         {
-            var ticks = NewValue;
-            LowerSlider.Ticks = ticks;
-            UpperSlider.Ticks = ticks;
+            LowerSlider.Ticks = NewValue;
+            UpperSlider.Ticks = NewValue;
         }
 
         /// <summary>
@@ -535,7 +534,7 @@ namespace GalveTia.Wpf.Controls
         [Category("Appearance"), Bindable(true)]
         public object UpperTag
         {
-            get { return (object)GetValue(UpperTagProperty); }
+            get { return GetValue(UpperTagProperty); }
             set { SetValue(UpperTagProperty, value); }
         }
 
