@@ -1,5 +1,5 @@
 /* Stand-in for the sonar device and its SDK (libzalvenor4): the shared declarations of the
- * stand-in's own objects. Written from the callers in ZALVENOR and 001; see README. */
+ * stand-in's own objects. Written from the callers in ZALVENOR and GalveTia.Sonar; see README. */
 #ifndef ZALVENOR4_H
 #define ZALVENOR4_H
 
@@ -9,7 +9,7 @@
 
 #define API __attribute__((visibility("default")))
 
-/* Status codes. 18 and 1015 are the codes that 001 SdkWrapper already names. */
+/* Status codes. 18 and 1015 are the codes that GalveTia.Sonar's SdkWrapper already names. */
 enum {
     Z_OK = 0,
     Z_BAD_ARGUMENT = 2,
