@@ -416,9 +416,9 @@ namespace ProViewer4.ViewModels
             return 0;
         }
 
-        protected override string GetPingImageTooltTip()
+        protected override string GetPingImageTooltip()
         {
-            return base.GetPingImageTooltTip();
+            return base.GetPingImageTooltip();
         }
 
         #region Settings

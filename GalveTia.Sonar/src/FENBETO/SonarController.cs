@@ -103,7 +103,7 @@ namespace GalveTia.Sonar.FENBETO
 			RefreshRateMS = 0;
 
 			RegisterSonarCalculationThread<PingTimeAndData>("SonarController.SyncCalculation", new PingTimeAndData(null, _RunningTimer.Elapsed), SyncCalculation, SyncExpose);
-			RegisterSonarCalculationThread<int>("SonarModel.NavDataExpose", null, NavDataExpose);
+			RegisterSonarCalculationThread<int>("SonarController.NavDataExpose", null, NavDataExpose);
 			RegisterSonarCalculationThread<int>("SonarController.PingExpose", null, PingExpose);
 
 			// set up/init this controller
@@ -1152,7 +1152,6 @@ namespace GalveTia.Sonar.FENBETO
 
 		private void PingExpose(ref int dummy, IPing ping, bool external)
 		{
-			_ = _RunningTimer.Elapsed;
 			_PingReceived?.Invoke(this, new PingEventArgs(ping));
 		}
 

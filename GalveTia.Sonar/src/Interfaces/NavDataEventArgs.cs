@@ -13,13 +13,7 @@ namespace GalveTia.Sonar.Interfaces
 		public NavDataEventArgs(string id,INavData n)
 		{
 			ID = id;
-			if(n == null)
-			{
-				Data = null;
-			}else
-			{
-				Data = n;
-			}
+			Data = n;
 		}
 
 	}

@@ -75,8 +75,7 @@ namespace GalveTia.Sonar.Mock
                 // settings. "01-01" reads the same either way.
                 DateTime sourceTime = DateTime.Parse("01-01-1970 0:00");
 
-                double tsec = new double();
-                tsec = UTC.Ticks - sourceTime.Ticks;
+                double tsec = UTC.Ticks - sourceTime.Ticks;
                 // Seconds since 1970 UTC, matching a TimeZoneOffset of 0.
                 tsec = tsec / 10000000; // in seconds
 

@@ -233,7 +233,7 @@ namespace GalveTia.Sonar.Mock
         {
             // A fixed 20 degrees; RequestTemperatureBlocking returns at once, so no wait is needed
             // before reading.
-            return (Checked<float>)20f;
+            return 20f;
         }
 
         public void RequestTemperatureBlocking()

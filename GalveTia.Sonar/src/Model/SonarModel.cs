@@ -798,7 +798,7 @@ namespace GalveTia.Sonar.Model
             {
                 // The origin is a fraction of the image size, e.g. OriginCol 400 in an 800 pixel
                 // wide image gives 0.5. The casts to double keep it from rounding down to 0.
-                PingRotationPoint = new Point((double)properties.Image.OriginCol / (double)properties.Image.Width, (double)properties.Image.OriginRow / (double)properties.Image.Height );                
+                PingRotationPoint = new Point((double)properties.Image.OriginCol / properties.Image.Width, (double)properties.Image.OriginRow / properties.Image.Height );                
             }
 
             if (_allProperties != null)
@@ -896,9 +896,7 @@ namespace GalveTia.Sonar.Model
                     _Generator.SetRangeResolution(_SonarImageRangeResolution);
                 }
                 properties.RangeData = _Generator.GetRangeData(ping);
-                var range_data = properties.RangeData;
-
-                range_data.GetRanges();
+                properties.RangeData.GetRanges();
 
 
                 if (ping.HasNavData)

@@ -76,9 +76,9 @@ namespace GalveTia.Sonar.SdkWrapper
         }
        
 
-        public GalveTia.Sonar.Interfaces.ImageType Type
+        public ImageType Type
         {
-            get { return (GalveTia.Sonar.Interfaces.ImageType)_Sdk.ImageType; }
+            get { return (ImageType)_Sdk.ImageType; }
         }
 
         #endregion
@@ -137,9 +137,9 @@ namespace GalveTia.Sonar.SdkWrapper
             _Sdk.GetPixelCoordinateAtRangeBearing(range, radians, out x, out y);
         }
 
-        public void GetPixelCoordinateAtXY(float xmeters, float xymeters, out int x, out int y)
+        public void GetPixelCoordinateAtXY(float xmeters, float ymeters, out int x, out int y)
         {
-            _Sdk.GetPixelCoordinateAtXY(xmeters, xymeters, out x, out y);
+            _Sdk.GetPixelCoordinateAtXY(xmeters, ymeters, out x, out y);
         }
 
         public double GetPixelRange(int row, int col)

@@ -14,13 +14,11 @@ namespace GalveTia.Sonar.SdkWrapper
 
         public ISonar CreateSonar ()
         {
-            var sdk = new ZALVENOR.Sonar ();
-            return new SonarModel (sdk);
+            return new SonarModel (new ZALVENOR.Sonar ());
         }
         public INavController CreateNavigationController ()
         {
-            var sdk = new ZALVENOR.NavController (); 
-            return new NavControllerModel (sdk);
+            return new NavControllerModel (new ZALVENOR.NavController ());
         }
         public IColorMapper CreateColorMapper ()
         {            

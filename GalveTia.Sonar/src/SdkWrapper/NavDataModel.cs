@@ -201,7 +201,7 @@ namespace GalveTia.Sonar.SdkWrapper
         {
             // True when the SDK record holds at least one field. This says nothing about whether
             // any single field is valid.
-            get { return _Sdk.IsEmpty == false; }
+            get { return !_Sdk.IsEmpty; }
         }
 
         public Checked<double> Latitude

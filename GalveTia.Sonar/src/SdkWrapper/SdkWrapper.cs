@@ -156,8 +156,7 @@ namespace GalveTia.Sonar.SdkWrapper
     {
       get
       {
-        Interfaces.OrientationData data;
-        data = new Interfaces.OrientationData();
+        Interfaces.OrientationData data = new Interfaces.OrientationData();
         int source, target;
         // The SDK returns source and target as plain ints. They are cast to the enum below without
         // a range check, so an unknown value passes through as an unnamed enum value.
@@ -185,8 +184,7 @@ namespace GalveTia.Sonar.SdkWrapper
     {
       get
       {
-        Interfaces.CalibrationData Calibration;
-        Calibration = new Interfaces.CalibrationData();
+        Interfaces.CalibrationData Calibration = new Interfaces.CalibrationData();
         int x_affected, y_affected, z_affected, orient, x_raw, y_raw, z_raw, x_dir, y_dir, z_dir;
         // The SDK's out-parameter order is orient, then for each axis in turn raw direction,
         // affected axis and axis direction. The setter below must pass values in this same
@@ -521,7 +519,7 @@ namespace GalveTia.Sonar.SdkWrapper
         _Intensities = new List<float>(count);
 
         for (int i = 0; i < count; i++)
-          _Intensities.Add((float)intensities[i]);
+          _Intensities.Add(intensities[i]);
       }
       return _Intensities;
     }

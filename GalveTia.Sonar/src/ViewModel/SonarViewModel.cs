@@ -122,7 +122,7 @@ namespace GalveTia.Sonar.ViewModel
 			SonarController = sender as ISonarController;
 			// A live unit brings its own network settings. File playback falls back to the saved
 			// preferences, the same ones restored on disconnect.
-			if (SonarController.Sonar.IsFile == false)
+			if (!SonarController.Sonar.IsFile)
 				NetworkSettings = _Model.Sonar.NetworkSettings;
 			else
 				NetworkSettings = NetworkSettingsModel.NetworkSettings;
@@ -187,7 +187,7 @@ namespace GalveTia.Sonar.ViewModel
 		[UnitFactory("Angle")]
 		public Unit.Unit HeadingOffset
 		{
-			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)(float)_Model.Head.HeadingOffset, () => HeadingOffset); }
+			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)_Model.Head.HeadingOffset, () => HeadingOffset); }
 		}
 
 		public String HeadName
@@ -199,13 +199,13 @@ namespace GalveTia.Sonar.ViewModel
 		[UnitFactory("Distance")]
 		public Unit.Unit MaximumRange
 		{
-			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)(float)_Model.Head.MaximumRange, () => MaximumRange); }
+			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)_Model.Head.MaximumRange, () => MaximumRange); }
 		}
 
 		[UnitFactory("Distance")]
 		public Unit.Unit MinimumRange
 		{
-			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)(float)_Model.Head.MinimumRange, () => MinimumRange); }
+			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)_Model.Head.MinimumRange, () => MinimumRange); }
 		}
 
 		[UnitFactory("Speed")]
@@ -226,14 +226,14 @@ namespace GalveTia.Sonar.ViewModel
 		[UnitFactory("Distance")]
 		public Unit.Unit MinStartStopDistance
 		{
-			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)(float)_Model.Head.MinStartStopDistance, () => MinStartStopDistance); }
+			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)_Model.Head.MinStartStopDistance, () => MinStartStopDistance); }
 			set { _Model.Head.MinStartStopDistance = (float)value; RaisePropertyChanged(() => MinStartStopDistance); }
 		}
 
 		[UnitFactory("Distance")]
 		public Unit.Unit StartRange
 		{
-			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)(float)_Model.Head.StartRange, () => StartRange); }
+			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)_Model.Head.StartRange, () => StartRange); }
 			set
 			{
 				// A start value within 0.5 of the current stop range, or past it, is dropped
@@ -252,7 +252,7 @@ namespace GalveTia.Sonar.ViewModel
 		[UnitFactory("Distance")]
 		public Unit.Unit StopRange
 		{
-			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)(float)_Model.Head.StopRange, () => StopRange); }
+			get { return UnitExtensions.assignFloatPropertyUnit(this, (Checked<float>)_Model.Head.StopRange, () => StopRange); }
 			set
 			{
 				// Mirror of the start rule: a stop value less than start + 0.5 is dropped
@@ -554,7 +554,7 @@ namespace GalveTia.Sonar.ViewModel
 			{
 				// Enabling sends the delay that is already cached, so a delay set earlier is the
 				// one used when the trigger is switched on.
-				if (value == true)
+				if (value)
 					_Model.Sonar.EnableExternalHardwareTrigger(_shadowCopyHardwareTriggerDelay);
 				else
 					_Model.Sonar.DisableExternalHardwareTrigger();

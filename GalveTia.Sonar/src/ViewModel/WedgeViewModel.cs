@@ -534,7 +534,7 @@ namespace GalveTia.Sonar.ViewModel
 
         #region PingImageTooltip
 
-        protected virtual string GetPingImageTooltTip()
+        protected virtual string GetPingImageTooltip()
         {
             if (ZoomEnabled)
             {
@@ -554,7 +554,7 @@ namespace GalveTia.Sonar.ViewModel
         {
             get
             {
-                return GetPingImageTooltTip();
+                return GetPingImageTooltip();
             }
         }
 
@@ -1005,8 +1005,7 @@ namespace GalveTia.Sonar.ViewModel
             // Shifts the label up and left by its own rendered size so its bottom-right corner
             // sits at the pointer. Before the first layout the size is 0, and the label's top-left
             // sits at the pointer instead.
-            TranslateTransform transform = new TranslateTransform(pi.BackgroundCursorPoint.X - w, pi.BackgroundCursorPoint.Y - h);
-            CursorTransform = transform;
+            CursorTransform = new TranslateTransform(pi.BackgroundCursorPoint.X - w, pi.BackgroundCursorPoint.Y - h);
             RaisePropertyChanged(() => CursorTransform);
         }
         protected virtual void UpdateMeasureCursor(MouseEventInfo pi, double range, double bearing)
@@ -1020,8 +1019,7 @@ namespace GalveTia.Sonar.ViewModel
                 h = cursor.ActualHeight;
 
             }
-            TranslateTransform transform = new TranslateTransform(pi.BackgroundCursorPoint.X - w, pi.BackgroundCursorPoint.Y - h);
-            CursorTransform = transform;
+            CursorTransform = new TranslateTransform(pi.BackgroundCursorPoint.X - w, pi.BackgroundCursorPoint.Y - h);
             RaisePropertyChanged(() => CursorTransform);
         }
         private void UpdateCursor(MouseEventInfo pi, double range, double bearing)
@@ -1073,8 +1071,7 @@ namespace GalveTia.Sonar.ViewModel
             MeasurementVisible = true;
             // The result label stays where the measurement ended, with its top-left corner at the
             // pointer.
-            TranslateTransform transform = new TranslateTransform(pi.BackgroundCursorPoint.X, pi.BackgroundCursorPoint.Y);
-            MeasurementTransform = transform;
+            MeasurementTransform = new TranslateTransform(pi.BackgroundCursorPoint.X, pi.BackgroundCursorPoint.Y);
             Measuring = false;
             RaisePropertyChanged(() => MeasurementTransform);
             RaisePropertyChanged(() => MeasurementVisible);

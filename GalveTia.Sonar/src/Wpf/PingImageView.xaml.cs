@@ -46,7 +46,7 @@ namespace GalveTia.Sonar.Wpf
         public static readonly DependencyProperty ShowLogoProperty = DependencyProperty.Register("ShowLogo",
             typeof(bool), typeof(PingImageView), new UIPropertyMetadata(false));
 
-        private IImage __cachedColorImage = null;
+        private IImage _cachedColorImage = null;
 
         private static void ImagePropertyHandler(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -305,7 +305,7 @@ namespace GalveTia.Sonar.Wpf
             // The cast relies on the ScaleTransform declared on PingImage in the XAML; mirroring
             // is done with ScaleX and the RenderTransformOrigin at the center.
             var transform = this.PingImage.RenderTransform as ScaleTransform;
-            transform.ScaleX = NewValue == false ? 1 : -1;
+            transform.ScaleX = NewValue ? -1 : 1;
         }
 
         /// <summary>
@@ -450,7 +450,7 @@ namespace GalveTia.Sonar.Wpf
             this.RangeOverlay.UpdateGrid(bvtColorImage, vm);
             if (bvtColorImage != null)
             {
-                __cachedColorImage = bvtColorImage;
+                _cachedColorImage = bvtColorImage;
             }
         }
 
