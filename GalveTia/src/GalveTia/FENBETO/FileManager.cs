@@ -369,16 +369,16 @@ namespace GalveTia.FENBETO
                         // A file "D:\x\run.son" with one name saved gives "D:\x\run_1.son". If
                         // that exists, it tries "run_1_1.son", then "run_1_2.son", and
                         // so on.
-                        string p1 = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName));
+                        string pathWithoutExtension = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName));
                         string ext = Path.GetExtension(FileName);    
                         lock( _fileSonarLock )
                         {
-                            ISonar nexFile = _SonarFactory.CreateSonar();
+                            ISonar nextFile = _SonarFactory.CreateSonar();
                             bool complete = false;
                             int num = 0;
                             do
                             {
-                                next = p1 + "_" + _filenamesSavedTo.Count;
+                                next = pathWithoutExtension + "_" + _filenamesSavedTo.Count;
                                 if( num > 0 )
                                 {
                                     next += "_" + num;
@@ -394,7 +394,7 @@ namespace GalveTia.FENBETO
                                 }
                                 try
                                 {
-                                    nexFile.CreateFile( next, _fileSonar, "" );
+                                    nextFile.CreateFile( next, _fileSonar, "" );
                                     complete = true;
                                 }
                                 catch( Exception e )
@@ -407,10 +407,10 @@ namespace GalveTia.FENBETO
                             {
                                 // Heads are built before both fields are replaced, so readers
                                 // under the lock never see a new sonar with old heads.
-                                Dictionary<int, IHead> nexHeads = CreateHeads(nexFile);
+                                Dictionary<int, IHead> nextHeads = CreateHeads(nextFile);
                                 Close( _fileSonar, _fileHeads );
-                                _fileSonar = nexFile;
-                                _fileHeads = nexHeads;
+                                _fileSonar = nextFile;
+                                _fileHeads = nextHeads;
                                 lock( _filenamesSavedTo )
                                 {
                                     _filenamesSavedTo.Add(next);
@@ -421,7 +421,7 @@ namespace GalveTia.FENBETO
                             }
                             else
                             {
-                                nexFile.Dispose();
+                                nextFile.Dispose();
                             }
                         }
                     }

@@ -230,12 +230,10 @@ namespace GalveTia.FENBETO
                 {
                     return m_factory.CreateNavData();
                 }
-                INavData ret = null;
                 lock(m_mutex)
                 {
-                    ret = m_nav.Clone();
+                    return m_nav.Clone();
                 }
-                return ret;
             }
         }
 

@@ -615,8 +615,7 @@ namespace GalveTia.FENBETO
                 }
                 // Inverse of the pan reading: a request of 20 becomes raw 200 normally and raw 160
                 // inverted.
-                float part1 = deg * invertedModifier;
-                float destAngle = part1 + ROS_COORDINATE_OFFSET;
+                float destAngle = deg * invertedModifier + ROS_COORDINATE_OFFSET;
 
                 // We must have the lock to call this function
                 lock (_DeviceLock)
@@ -651,8 +650,7 @@ namespace GalveTia.FENBETO
 
                 // Inverse of the tilt reading: a request of 20 becomes raw 160 normally. The raw
                 // angle is kept within the tilt limits.
-                float part1 = -deg * invertedModifier;
-                float destAngle = Math.Max(TILT_MIN, Math.Min(TILT_MAX, part1 + ROS_COORDINATE_OFFSET));
+                float destAngle = Math.Max(TILT_MIN, Math.Min(TILT_MAX, -deg * invertedModifier + ROS_COORDINATE_OFFSET));
 
                 // We must have the lock to call this function
                 lock (_DeviceLock)
@@ -728,7 +726,7 @@ namespace GalveTia.FENBETO
         {
             Stopwatch _frameTimer = new Stopwatch();
             _frameTimer.Start();
-            Dispatcher uiObject = Application.Current.Dispatcher;
+            Dispatcher dispatcher = Application.Current.Dispatcher;
             float last_pan = 0;
             float last_tilt = 0;
             while (true)
@@ -770,7 +768,7 @@ namespace GalveTia.FENBETO
                     if (changed)
                     {
                         // fire any events relevant to the frame update from the dispatcher
-                        uiObject.BeginInvoke((Action)(() =>
+                        dispatcher.BeginInvoke((Action)(() =>
                         {
                             if (DoneMoving != null)
                                 DoneMoving(this, new PanTiltEventArgs(current_pan, current_tilt, State));
@@ -782,7 +780,7 @@ namespace GalveTia.FENBETO
                 if (current_pan != last_pan || current_tilt != last_tilt)
                 {
                     // fire any events relevant to the frame update from the dispatcher
-                    uiObject.BeginInvoke((Action)(() =>
+                    dispatcher.BeginInvoke((Action)(() =>
                     {
                         if (PanOrTiltAngleChanged != null)
                             PanOrTiltAngleChanged(this, new PanTiltEventArgs(current_pan, current_tilt, State));
