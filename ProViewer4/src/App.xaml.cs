@@ -247,8 +247,7 @@ namespace ProViewer4
             Exit += App_Exit;
 
             //Check for any optional command line arguments for testing scripts or file openning
-            int iArgs = e.Args.Length;
-            if (iArgs > 0)
+            if (e.Args.Length > 0)
             {
                 foreach (var s in e.Args)
                 {
@@ -272,9 +271,8 @@ namespace ProViewer4
             // Runs after the HeadFrequency entry and its formatter exist, so both are included.
             // App_Exit saves the units again.
             UnitConfigSection.Update(ProViewerViewModel.Unit);
-            var b = TimeSpan.FromSeconds(1);
             // The splash fades out over one second.
-            splashScreen.Close(b);
+            splashScreen.Close(TimeSpan.FromSeconds(1));
         }
 
         /// <summary>
@@ -322,7 +320,7 @@ namespace ProViewer4
             // The handler removes itself first, so only the first dispatcher exception is reported
             // here.
             e.Dispatcher.UnhandledException -= Dispatcher_UnhandledException;
-            var petvm = new ProViewerExceptionViewModel
+            var exceptionViewModel = new ProViewerExceptionViewModel
                             {
                                 CurrentException = e.Exception,
                                 Description = e.Exception.Message,
@@ -331,11 +329,11 @@ namespace ProViewer4
                                 Version = Version,
                             };
             ProViewerTrace.TraceError("Dispatcher_UnhandledException Caught");
-            ProViewerTrace.TraceException(petvm.CurrentException);
+            ProViewerTrace.TraceException(exceptionViewModel.CurrentException);
             ProViewerTrace.Flush();
             // The trace is flushed both before and after the report, so the exception is on disk
             // even if submitting fails.
-            petvm.SubmitBug(false);
+            exceptionViewModel.SubmitBug(false);
             ProViewerTrace.Flush();
             DispatcherUnhandledExceptionCaught = true;
             // Handled stays false, so the exception still reaches the remaining handlers and can
@@ -352,7 +350,7 @@ namespace ProViewer4
         {
             // This event only reports. It cannot stop the runtime from terminating the process.
             AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
-            var petvm = new ProViewerExceptionViewModel
+            var exceptionViewModel = new ProViewerExceptionViewModel
                             {
                                 CurrentException = (Exception)e.ExceptionObject,
                                 Description = ((Exception)e.ExceptionObject).Message,
@@ -361,9 +359,9 @@ namespace ProViewer4
                                 Version = Version
                             };
             ProViewerTrace.TraceError("CurrentDomain_UnhandledException Exception Caught");
-            ProViewerTrace.TraceException(petvm.CurrentException);
+            ProViewerTrace.TraceException(exceptionViewModel.CurrentException);
             ProViewerTrace.Flush();
-            petvm.SubmitBug(false);
+            exceptionViewModel.SubmitBug(false);
             ProViewerTrace.Flush();
             DomainExceptionCaught = true;
         }
@@ -384,7 +382,7 @@ namespace ProViewer4
                 Environment.FailFast("App_DispatcherUnhandledException caught another unhandled exception handler's exception", e.Exception);
             }
 
-            var petvm = new ProViewerExceptionViewModel
+            var exceptionViewModel = new ProViewerExceptionViewModel
             {
                 CurrentException = e.Exception,
                 Description = e.Exception.Message, 
@@ -393,11 +391,11 @@ namespace ProViewer4
                 Version = Version,
             };
             ProViewerTrace.TraceError("App_DispatcherUnhandledException Unhandled Exception Caught");
-            ProViewerTrace.TraceException(petvm.CurrentException);
+            ProViewerTrace.TraceException(exceptionViewModel.CurrentException);
             ProViewerTrace.Flush();
             // Called before DispatcherExceptionCaught is set, because ShowErrorDialog shows
             // nothing once that flag is true.
-            ShowErrorDialog(petvm);
+            ShowErrorDialog(exceptionViewModel);
             DispatcherExceptionCaught = true;
             // Leaving Handled false lets the exception keep propagating after the dialog closes.
             e.Handled = false;

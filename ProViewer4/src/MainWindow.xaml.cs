@@ -335,9 +335,6 @@ namespace ProViewer4
 
         private void OnClick_ExportSubsetButton( object sender, RoutedEventArgs e )
         {
-            var exportStartPing = (int)PlaybackBar.ExportStart;
-            var exportStopPing = (int)PlaybackBar.ExportStop;
-
             var sfd = new SaveFileDialog( );
             sfd.FileName = DateStringGenerator.generate( ".son" );
             sfd.DefaultExt = ".son";
@@ -748,20 +745,20 @@ namespace ProViewer4
                             // Eight is the four "open sonar file NAME" tokens plus "play", "for",
                             // "pings", and the count.
                             int fewest_tokens  = 8;
-                            bool more_pleasecount_is_available = count >= fewest_tokens;
+                            bool more_tokens_are_available = count >= fewest_tokens;
 
                             Func<string, bool> equals_play = x => x == "play";
                             Func<string, bool> equals_for  = x => x == "for";
                             Func<string, bool> equals_pings  = x => StringLib.WithoutAtEnd(x, '.') == "pings";
 
-                            if (more_pleasecount_is_available)
+                            if (more_tokens_are_available)
                             {
                                 string play = parts[4];
                                 string    @for  = parts[5];
                                 string    pings = StringLib.WithoutAtEnd(parts[6], '.');
                                 string    num_string = parts[7];
 
-                                bool play_for_pings = equals_play(play) & equals_for(@for) & equals_pings(pings); ;
+                                bool play_for_pings = equals_play(play) & equals_for(@for) & equals_pings(pings);
 
                                 if (play_for_pings)
                                 {
@@ -875,8 +872,8 @@ namespace ProViewer4
             {
                 return double.NaN;
             }
-            var lolol = viewbox.Child as FrameworkElement;
-            return viewbox.ActualWidth / lolol.ActualWidth;
+            var child = viewbox.Child as FrameworkElement;
+            return viewbox.ActualWidth / child.ActualWidth;
         }
 
 		private void OnMirrorRequested(object sender, RoutedEventArgs e)

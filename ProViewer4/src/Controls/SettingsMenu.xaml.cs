@@ -176,7 +176,7 @@ namespace ProViewer4.Controls
       // drops the keystroke.
       string data = me.Text + e.Text;
       // The prefix match ignores case, so "0X" is accepted too.
-      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) == true )
+      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) )
       {
         // A bare "0x" is let through so that hex digits can follow it.
         if ( data.Length == 2 )
@@ -186,14 +186,14 @@ namespace ProViewer4.Controls
 
         uint temp;
         // The digits must fit in a uint, so "0x100000000" is rejected.
-        e.Handled = uint.TryParse( data.Substring( 2 ), NumberStyles.HexNumber,
-          CultureInfo.CurrentCulture, out temp ) == false;
+        e.Handled = !uint.TryParse( data.Substring( 2 ), NumberStyles.HexNumber,
+          CultureInfo.CurrentCulture, out temp );
       }
       else
       {
         uint temp;
-        e.Handled = uint.TryParse( data, NumberStyles.Integer,
-          CultureInfo.CurrentCulture, out temp ) == false;
+        e.Handled = !uint.TryParse( data, NumberStyles.Integer,
+          CultureInfo.CurrentCulture, out temp );
       }
     }
 
@@ -225,23 +225,23 @@ namespace ProViewer4.Controls
       // that do not parse or lie above that, make the click do nothing.
       ushort FPGA_Addr;
       string data = this.FPGA_Addr.Text;
-      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) == true )
+      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) )
       {
         if ( data.Length == 2 )
         {
           return;
         }
 
-        if ( ushort.TryParse( data.Substring( 2 ),
-            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Addr ) == false )
+        if ( !ushort.TryParse( data.Substring( 2 ),
+            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Addr ) )
         {
           return;
         }
       }
       else
       {
-        e.Handled = ushort.TryParse( data, NumberStyles.Integer,
-          CultureInfo.CurrentCulture, out FPGA_Addr ) == false;
+        e.Handled = !ushort.TryParse( data, NumberStyles.Integer,
+          CultureInfo.CurrentCulture, out FPGA_Addr );
         if ( e.Handled )
         {
           return;
@@ -250,23 +250,23 @@ namespace ProViewer4.Controls
 
       ushort FPGA_Off;
       data = this.FPGA_Off.Text;
-      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) == true )
+      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) )
       {
         if ( data.Length == 2 )
         {
           return;
         }
 
-        if ( ushort.TryParse( data.Substring( 2 ),
-            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Off ) == false )
+        if ( !ushort.TryParse( data.Substring( 2 ),
+            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Off ) )
         {
           return;
         }
       }
       else
       {
-        e.Handled = ushort.TryParse( data, NumberStyles.Integer,
-          CultureInfo.CurrentCulture, out FPGA_Off ) == false;
+        e.Handled = !ushort.TryParse( data, NumberStyles.Integer,
+          CultureInfo.CurrentCulture, out FPGA_Off );
         if ( e.Handled )
         {
           return;
@@ -304,23 +304,23 @@ namespace ProViewer4.Controls
     {
       ushort FPGA_Addr;
       string data = this.FPGA_Addr.Text;
-      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) == true )
+      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) )
       {
         if ( data.Length == 2 )
         {
           return;
         }
 
-        if ( ushort.TryParse( data.Substring( 2 ),
-            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Addr ) == false )
+        if ( !ushort.TryParse( data.Substring( 2 ),
+            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Addr ) )
         {
           return;
         }
       }
       else
       {
-        e.Handled = ushort.TryParse( data, NumberStyles.Integer,
-          CultureInfo.CurrentCulture, out FPGA_Addr ) == false;
+        e.Handled = !ushort.TryParse( data, NumberStyles.Integer,
+          CultureInfo.CurrentCulture, out FPGA_Addr );
         if ( e.Handled )
         {
           return;
@@ -329,23 +329,23 @@ namespace ProViewer4.Controls
 
       ushort FPGA_Off;
       data = this.FPGA_Off.Text;
-      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) == true )
+      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) )
       {
         if ( data.Length == 2 )
         {
           return;
         }
 
-        if ( ushort.TryParse( data.Substring( 2 ),
-            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Off ) == false )
+        if ( !ushort.TryParse( data.Substring( 2 ),
+            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Off ) )
         {
           return;
         }
       }
       else
       {
-        e.Handled = ushort.TryParse( data, NumberStyles.Integer,
-          CultureInfo.CurrentCulture, out FPGA_Off ) == false;
+        e.Handled = !ushort.TryParse( data, NumberStyles.Integer,
+          CultureInfo.CurrentCulture, out FPGA_Off );
         if ( e.Handled )
         {
           return;
@@ -356,23 +356,23 @@ namespace ProViewer4.Controls
       // "0x" hex forms.
       uint FPGA_Val;
       data = this.FPGA_Val.Text;
-      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) == true )
+      if ( data.StartsWith( "0x", true, CultureInfo.InvariantCulture ) )
       {
         if ( data.Length == 2 )
         {
           return;
         }
 
-        if ( uint.TryParse( data.Substring( 2 ),
-            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Val ) == false )
+        if ( !uint.TryParse( data.Substring( 2 ),
+            NumberStyles.HexNumber, CultureInfo.CurrentCulture, out FPGA_Val ) )
         {
           return;
         }
       }
       else
       {
-        e.Handled = uint.TryParse( data, NumberStyles.Integer,
-          CultureInfo.CurrentCulture, out FPGA_Val ) == false;
+        e.Handled = !uint.TryParse( data, NumberStyles.Integer,
+          CultureInfo.CurrentCulture, out FPGA_Val );
         if ( e.Handled )
         {
           return;

@@ -231,11 +231,11 @@ namespace ProViewer4.ViewModels
                 // The last port that worked is tried first and the rest in sorted order. For
                 // example, ports COM1, COM3 and COM7 with COM7 remembered are tried as COM7, COM1,
                 // COM3.
-                string trypn = Settings.Default.PanTiltLastKnownComPort;
-                if (portNames.Contains(trypn))
+                string lastKnownPort = Settings.Default.PanTiltLastKnownComPort;
+                if (portNames.Contains(lastKnownPort))
                 {
-                    portNames.Remove(trypn);
-                    portNames.Insert(0, trypn);
+                    portNames.Remove(lastKnownPort);
+                    portNames.Insert(0, lastKnownPort);
                 }
                 foreach (string pn in portNames)
                 {
@@ -268,11 +268,11 @@ namespace ProViewer4.ViewModels
                 // pool thread.
                 if (previous.Exception != null)
                 {
-                    Action mohAction = () =>
+                    Action rethrow = () =>
                     {
                         throw previous.Exception;
                     };
-                    mohAction.ScheduleOnUiThread();
+                    rethrow.ScheduleOnUiThread();
                 }
                 // This runs whatever the outcome, so detection can be retried. DetectPanTilts is
                 // raised because its getter builds a new command that rereads this flag.
@@ -507,8 +507,8 @@ namespace ProViewer4.ViewModels
         private void ConnectedHandler(object sender, PanTiltEventArgs e)
         {
             // The angle properties are served from these cached values, not read from the manager.
-            _cachedPanAngle = (float)e.PanAngle;
-            _cachedTiltAngle = (float)e.TiltAngle;
+            _cachedPanAngle = e.PanAngle;
+            _cachedTiltAngle = e.TiltAngle;
             RaiseAllPropertiesChanged();
         }
 
@@ -523,8 +523,8 @@ namespace ProViewer4.ViewModels
 
         private void PanOrTiltAngleChangedHandler(object sender, PanTiltEventArgs e)
         {
-            _cachedPanAngle = (float)e.PanAngle;
-            _cachedTiltAngle = (float)e.TiltAngle;
+            _cachedPanAngle = e.PanAngle;
+            _cachedTiltAngle = e.TiltAngle;
             base.RaisePropertyChanged(() => PanAngle);
             base.RaisePropertyChanged(() => TiltAngle);
 

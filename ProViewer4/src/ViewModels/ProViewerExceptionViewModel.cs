@@ -593,8 +593,7 @@ namespace ProViewer4.ViewModels
                 }
 
 
-                WebResponse response;
-                response = (WebResponse)_request.GetResponse();
+                WebResponse response = _request.GetResponse();
                 StreamReader sr = new StreamReader(response.GetResponseStream());
                 string result = sr.ReadToEnd().Trim();
                 sr.Dispose();

@@ -1085,8 +1085,7 @@ namespace ProViewer4.ViewModels
 
         public bool OpenSonarOnNetwork(string ip, int head = 0)
         {
-            bool result = _mainModel.OpenSonarOnNetwork(ip, head);
-            return result;
+            return _mainModel.OpenSonarOnNetwork(ip, head);
         }
 
         public void PutEventMark(string key, string text)
@@ -1155,7 +1154,7 @@ namespace ProViewer4.ViewModels
 
                 var result = sfd.ShowDialog();
                 string path = "";
-                if ((result ?? false) == true)
+                if (result == true)
                 {
                     // IsBusy stays true until the background move finishes, so the UI can show
                     // that a save is in progress.
@@ -1455,7 +1454,7 @@ namespace ProViewer4.ViewModels
             var requestedFilename = sfd.FileName;
             Task t = new Task(() =>
             {
-                if ((result ?? false) == true)
+                if (result == true)
                 {
                     if (!File.Exists(requestedFilename))
                     {
@@ -1493,7 +1492,7 @@ namespace ProViewer4.ViewModels
             AllAvailableNetSonarViewModel available = null;
             int headIndex = 0;
             bool showWarning = false;
-            Func<bool> d = () =>
+            Func<bool> tryBegin = () =>
             {
                 // _RunningNetExecuteInProgress blocks a second open while one is running. Every
                 // early return clears it. The success path leaves it set until the UI callback.
@@ -1517,7 +1516,7 @@ namespace ProViewer4.ViewModels
                 headIndex = available.SelectedNetSonar.SelectedHead.Index;
                 return true;
             };
-            if (!d.InvokeOnUiThread())
+            if (!tryBegin.InvokeOnUiThread())
             {
                 return;
             }
@@ -1567,7 +1566,7 @@ namespace ProViewer4.ViewModels
         /// </summary>
         private void DisconnectSonarExecute()
         {
-            Func<bool> d = () =>
+            Func<bool> tryBegin = () =>
             {
                 if (_DisconnectInProgress)
                 {
@@ -1576,7 +1575,7 @@ namespace ProViewer4.ViewModels
                 _DisconnectInProgress = true;
                 return true;
             };
-            if (!d.InvokeOnUiThread())
+            if (!tryBegin.InvokeOnUiThread())
             {
                 return;
             }
@@ -1679,8 +1678,8 @@ namespace ProViewer4.ViewModels
             } while (MainModel.Sonar.Sonar.GetHead(n).PingCount == 0);
 
             // SetHead runs on a worker task so the UI thread is not held while the head switches.
-            var d = new Task(() => MainModel.Sonar.SetHead(n));
-            d.Start();
+            var task = new Task(() => MainModel.Sonar.SetHead(n));
+            task.Start();
         }
 
         private bool nextHeadCanExecute()
@@ -1821,8 +1820,7 @@ namespace ProViewer4.ViewModels
             // The whole list is serialized into SerializedGpsConfigurations, and SaveSettings
             // writes it to user settings.
             _loadedGPSConfigs.Add(c);
-            String config = SerializeToString(_loadedGPSConfigs);
-            SerializedGpsConfigurations = config;
+            SerializedGpsConfigurations = SerializeToString(_loadedGPSConfigs);
 
             // Without a GPS manager the configuration is only stored. No controller is created.
             if (Model.GPSMgr != null)
@@ -1890,8 +1888,7 @@ namespace ProViewer4.ViewModels
             }
             _loadedGPSConfigs.RemoveAt(_selectedGPSConfig);
 
-            String config = SerializeToString(_loadedGPSConfigs);
-            SerializedGpsConfigurations = config;
+            SerializedGpsConfigurations = SerializeToString(_loadedGPSConfigs);
         }
 
         private bool RemoveCurrentNavConfigCanExecute()

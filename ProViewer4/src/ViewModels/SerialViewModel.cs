@@ -100,7 +100,7 @@ namespace ProViewer4.ViewModels
         /// <summary>
         /// Accepts only 5 to 8 and throws ArgumentOutOfRangeException for anything else.
         /// </summary>
-        private static DataBitsOptions ConvertStringToDataBitsOptions(int dataBits)
+        private static DataBitsOptions ConvertIntToDataBitsOptions(int dataBits)
         {
             switch (dataBits)
             {
@@ -183,7 +183,7 @@ namespace ProViewer4.ViewModels
         /// </summary>
         public bool stuffNavCtrlParams(ref NavControllerParams p)
         {
-            DataBitsOptions db = ConvertStringToDataBitsOptions(DataBits);
+            DataBitsOptions db = ConvertIntToDataBitsOptions(DataBits);
             ParityOptions pr = ConvertStringToParityOptions(Parity);
             StopBitsOptions sb = ConvertIntToStopBitsOptions(StopBits);
             FlowCtrlOptions fo = ConvertStringToFlowControlOptions(FlowControl);
